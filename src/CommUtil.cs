@@ -171,6 +171,13 @@ namespace FenlaVex
                             {
                                 throw new SocketException(10060);   //TIMEOUT
                             }
+                            // Where a failed connect also makes the socket writable (Mono), the
+                            // socket's own error tells the failure apart.
+                            int connectError = (int)dlSock.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error);
+                            if (0 != connectError)
+                            {
+                                throw new SocketException(connectError);
+                            }
                         }
                         // Back to blocking so the Send and Receive calls in this class wait for
                         // data.

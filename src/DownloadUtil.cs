@@ -237,6 +237,13 @@ namespace FenlaVex
                                 {
                                     throw new SocketException(10060);
                                 }
+                                // Where a failed connect also makes the socket writable (Mono),
+                                // the socket's own error tells the failure apart.
+                                int connectError = (int)DownloadUtil.dlSock.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error);
+                                if (0 != connectError)
+                                {
+                                    throw new SocketException(connectError);
+                                }
                             }
 
                             // Blocking mode is restored because all later Send and Receive calls

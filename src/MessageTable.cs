@@ -1,0 +1,38 @@
+using System;
+
+namespace FenlaVex
+{
+    /// <summary>
+    /// 画面・共通メッセージ(InfoSOSA_Language.Language.Resource)の取得
+    /// </summary>
+    public static class MessageTable
+    {
+        /// <summary>
+        /// 指定IDのメッセージを取得します。
+        /// </summary>
+        public static string GetMessage(string id)
+        {
+            String msg = "";
+            try
+            {
+                msg = LanguageManager.GetStringLanguageResource(id);
+            }
+            catch
+            {
+                msg = "";
+            }
+            if (msg == null)
+                msg = "";
+            msg = msg.Replace("\\n", "\n");
+            return msg;
+        }
+
+        /// <summary>
+        /// フォーム名＋項目名＋インデックスのキーでメッセージを取得します。
+        /// </summary>
+        public static string GetResString(string formName, string itemName, int index)
+        {
+            return GetMessage(formName + itemName + index);
+        }
+    }
+}

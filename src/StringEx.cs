@@ -1,0 +1,10 @@
+namespace FenlaVex
+{
+    public static class StringEx
+    {
+        public static bool IsNullOrWhiteSpace(string value)
+        {
+            return string.IsNullOrWhiteSpace(value);
+        }
+    }
+}
