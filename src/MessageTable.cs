@@ -12,19 +12,9 @@ namespace FenlaVex
         /// </summary>
         public static string GetMessage(string id)
         {
-            String msg = "";
-            try
-            {
-                msg = LanguageManager.GetStringLanguageResource(id);
-            }
-            catch
-            {
-                msg = "";
-            }
-            if (msg == null)
-                msg = "";
-            msg = msg.Replace("\\n", "\n");
-            return msg;
+            // リソースの改行は「\n」の2文字で格納されている
+            String msg = LanguageManager.GetStringLanguageResource(id);
+            return (msg == null) ? "" : msg.Replace("\\n", "\n");
         }
 
         /// <summary>

@@ -192,6 +192,7 @@ namespace FenlaVex.Tests
             Assert.Equal(100, new FileInfo(Path.Combine(dir, "a2.bin")).Length);
 
             CommonUtil.ChangeFileReadOnlyAttribute(Path.Combine(copy, "sub", "b.bin"), true);
+            new DirectoryInfo(Path.Combine(copy, "sub")).Attributes |= FileAttributes.ReadOnly;
             Assert.True(new FileInfo(Path.Combine(copy, "sub", "b.bin")).IsReadOnly);
             Assert.True(FileIO.DeleteDirectory(copy));
             Assert.False(Directory.Exists(copy));

@@ -92,7 +92,7 @@ namespace FenlaVex.Tests
         public void DrivesAndReadOnlyAttribute()
         {
             string[] info;
-            string[] drives = CommonUtil.GetMediaDeviceList(out info, true);
+            string[] drives = CommonUtil.GetMediaDeviceList(out info, false);
             Assert.NotEmpty(drives);
             Assert.Equal(drives.Length, info.Length);
 
