@@ -7,11 +7,11 @@ namespace NativeUsbLib
 {
     public class Device
     {
-        public string InstanceId { get; set; } = "";
-        public string LocationID { get; set; } = "";
-        public int AdapterNumber { get; set; }
-        public bool IsConnected { get; set; }
-        public string DeviceDescription { get; set; } = "";
+        public string InstanceId { get; } = "";
+        public string LocationID { get; } = "";
+        public int AdapterNumber { get; }
+        public bool IsConnected { get; }
+        public string DeviceDescription { get; } = "";
     }
 
     public class UsbHub : Device
