@@ -91,7 +91,7 @@ namespace FenlaVex
             }
     
             // Expects the listed files in a "data" folder next to the iscpi file.
-            var dirInfo = new System.IO.DirectoryInfo(Path.GetDirectoryName(_fileName)+"\\data");
+            var dirInfo = new System.IO.DirectoryInfo(Path.Combine(Path.GetDirectoryName(_fileName), "data"));
             // The count is taken from the top folder only, but the name check below walks
             // subfolders too.
             if (cpi.data.file.Count != dirInfo.GetFiles().Length)

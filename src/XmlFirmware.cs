@@ -20,7 +20,7 @@ namespace FenlaVex
         public FirmwareSelector(string _rootPath)
         {
             // ファイル名に対してセレクトする
-            string filename = _rootPath +"\\Models.xml";
+            string filename = Path.Combine(_rootPath, "Models.xml");
             LoadFile(filename);
         }
 

@@ -84,7 +84,7 @@ namespace FenlaVex.Tests
         public void FirmwareSelectorFindsModelsAndItems()
         {
             // FirmwareSelector は <root>\Models.xml を読む
-            File.WriteAllText(dir + "\\Models.xml",
+            File.WriteAllText(Path.Combine(dir, "Models.xml"),
                 "<Models><Model name=\"IS730-4WQ\"><Item ID=\"Runtime\" Version=\"1.2\" file=\"rt.bin\"/>" +
                 "<Item ID=\"Bootloader\" Version=\"0.9\" file=\"bl.bin\"/></Model><Model name=\"IS731-5Q\"/></Models>");
             var selector = new FirmwareSelector(dir);
@@ -115,7 +115,7 @@ namespace FenlaVex.Tests
             Assert.Equal("IS730-4WQ", loaded.cpi.Model.modelcode);
 
             // データフォルダは <iscpiのフォルダ>\data
-            string data = Path.GetDirectoryName(file) + "\\data";
+            string data = Path.Combine(Path.GetDirectoryName(file), "data");
             Directory.CreateDirectory(data);
             File.WriteAllText(Path.Combine(data, "a.dat"), "a");
             Assert.False(loaded.CheckIScpiFileConsistency(file));
