@@ -685,6 +685,7 @@ namespace FenlaVex
             setIniString(INI_KEY_IMAGE_PATH, _imagePath);
             setIniString(INI_KEY_SOUND_PATH, _soundPath);
             setIniString(INI_KEY_PARTS_PATH, _partsPath);
+            setIniString(INI_KEY_FONT_PATH, _fontPath);
             setIniString(INI_KEY_DOWNLOAD_PATH, _downloadPath);
             setIniString(INI_KEY_EEPROM_PATH, _eepromPath);
             setIniString(INI_KEY_CONFIG_PATH, _configPath);
@@ -818,7 +819,7 @@ namespace FenlaVex
             }
 
             getIniString(INI_KEY_USBDOWNLOAD_EXE, "", sb);
-            if (Directory.Exists(sb.ToString()))
+            if (File.Exists(sb.ToString()))
             {
                 _usbdownloadExe = sb.ToString();
             }

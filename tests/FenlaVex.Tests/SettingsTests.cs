@@ -39,6 +39,8 @@ namespace FenlaVex.Tests
             ini.IPAdress = "127.0.0.1";
             ini.GridVisible = true;
             ini.LogFileSizeMax = 5000;
+            ini.FontPath = IniData.GetConfigFolder();
+            ini.UsbDownloadExe = typeof(IniData).Assembly.Location;
             foreach (string p in new[] { "A", "B", "C", "D", "E" })
             {
                 ini.AddHistoryProject(p);
@@ -53,6 +55,8 @@ namespace FenlaVex.Tests
             Assert.Equal("127.0.0.1", reloaded.IPAdress);
             Assert.True(reloaded.GridVisible);
             Assert.Equal(5000, reloaded.LogFileSizeMax);
+            Assert.Equal(IniData.GetConfigFolder(), reloaded.FontPath);
+            Assert.Equal(typeof(IniData).Assembly.Location, reloaded.UsbDownloadExe);
             Assert.Equal(new[] { "F", "C", "E", "D", "B" }, Enumerable.Range(0, 5).Select(reloaded.GetHistoryProject));
         }
 
