@@ -143,15 +143,15 @@ namespace FenlaVex
                 byte[] outBuf = new byte[workSize];
                 GCHandle dstHandle = GCHandle.Alloc(outBuf, GCHandleType.Pinned);
                 int outSize = CodecEncode(srcHandle.AddrOfPinnedObject(), bufIn.Length, dstHandle.AddrOfPinnedObject(), workSize);
+                // The handles are freed before the resize, which throws on a negative size.
+                srcHandle.Free();
+                dstHandle.Free();
                 // Rounds up to a multiple of 4, e.g. 13 becomes 16. Array.Resize grows the buffer
                 // with zero bytes.
                 if (flg && outSize % 4 != 0) {
                     outSize = outSize / 4 * 4 + 4;
                 }
                 Array.Resize(ref outBuf, outSize);
-                // The handles are freed only on the success path.
-                srcHandle.Free();
-                dstHandle.Free();
                 return outBuf;
             } catch {
                 return null;
@@ -221,13 +221,17 @@ namespace FenlaVex
                     outBuf = new byte[workSize];
                     GCHandle dstHandle = GCHandle.Alloc(outBuf, GCHandleType.Pinned);
                     int outSize = CodecDecode(srcHandle.AddrOfPinnedObject(), bufIn.Length, dstHandle.AddrOfPinnedObject(), workSize);
+                    // The handles are freed before the resize, which throws on a negative size.
+                    dstHandle.Free();
+                    srcHandle.Free();
                     if (flg && outSize % 4 != 0) {
                         outSize = outSize / 4 * 4 + 4;
                     }
                     Array.Resize(ref outBuf, outSize);
-                    dstHandle.Free();
                 }
-                srcHandle.Free();
+                if (srcHandle.IsAllocated) {
+                    srcHandle.Free();
+                }
                 return outBuf;
             } catch {
                 return null;
@@ -353,6 +357,8 @@ namespace FenlaVex
 		public static string CompressProject(string fileName, string folderPath) {
 			FileStream outFs = null;
 			BinaryWriter bw = null;
+			FileStream inFs = null;
+			GZipStream gzip = null;
 			try {
 				//ファイル名リスト，ファイルサイズ配列作る
 				List<string> tmpList = new List<string>();
@@ -381,7 +387,7 @@ namespace FenlaVex
 				byte[] inBuf = new byte[COMPRESS_READ_SIZE];
 
 				for (int i = 0; i < num; i++) {
-					FileStream inFs = new FileStream(tmpList[i], FileMode.Open, FileAccess.Read);
+					inFs = new FileStream(tmpList[i], FileMode.Open, FileAccess.Read);
 
 					// サイズ取得
 					int inLength = (int)inFs.Length;
@@ -407,7 +413,7 @@ namespace FenlaVex
 					int dataPos = (int)bw.Seek(0, SeekOrigin.Current);
 					// leaveOpen is true so that closing gzip does not close outFs, which is still
 					// needed for the size write-back and for the next file.
-					GZipStream gzip = new GZipStream(outFs, CompressionMode.Compress, true);
+					gzip = new GZipStream(outFs, CompressionMode.Compress, true);
 					int rSize = inLength;
 					// Loops on the size taken at open time, at most COMPRESS_READ_SIZE (1 MiB) per
 					// read.
@@ -441,10 +447,14 @@ namespace FenlaVex
 			} catch(Exception e) {
 				Trace.Write(e.Message + e.StackTrace);
 				try {
+					if (null != inFs)
+						inFs.Close();
 					if (null != bw)
 						bw.Close();
 					if (null != outFs)
 						outFs.Close();
+					if (null != gzip)
+						gzip.Close();
 
 				} catch(Exception e2) {
 					// Both arrays and each per-file record must be read back in exactly the order
@@ -464,6 +474,8 @@ namespace FenlaVex
         /// <param name="MessageBoxTitle"></param>
         /// <returns></returns>
 		public static bool Decompress(string gzipsFileName, string path, string MessageBoxTitle) {
+			FileStream gzipsFs = null;
+			FileStream outFs = null;
 			try {
 				if(!File.Exists(gzipsFileName)) {
                     System.Windows.Forms.MessageBox.Show(string.Format(MessageTable.GetMessage("ERR_00_0007"),".idp"),MessageBoxTitle);
@@ -495,7 +507,7 @@ namespace FenlaVex
 				}
 
 				//gzipsファイルを開く
-				FileStream gzipsFs = new FileStream(gzipsFileName, FileMode.Open, FileAccess.Read);
+				gzipsFs = new FileStream(gzipsFileName, FileMode.Open, FileAccess.Read);
 				BinaryReader br = new BinaryReader(gzipsFs);
 				
                 //キーワードが一緒か判定
@@ -547,7 +559,7 @@ namespace FenlaVex
 					// next entry's name.
 					MemoryStream outBufFs = new MemoryStream(br.ReadBytes(size));
 
-					FileStream outFs = new FileStream( outFileName, FileMode.Create);
+					outFs = new FileStream( outFileName, FileMode.Create);
 					GZipStream gzip = new GZipStream(outBufFs, CompressionMode.Decompress);
 
 					//解凍
@@ -568,6 +580,13 @@ namespace FenlaVex
 			catch {
 				return (false);
 			}
+			finally {
+				// 失敗や途中で戻る場合もファイルを閉じる
+				if (null != outFs)
+					outFs.Close();
+				if (null != gzipsFs)
+					gzipsFs.Close();
+			}
 		}
 
         
@@ -580,6 +599,8 @@ namespace FenlaVex
         /// <returns></returns>
         public static bool DecompressDownLoad(string gzipsFileName, string path, string MessageBoxTitle)
         {
+            FileStream gzipsFs = null;
+            FileStream outFs = null;
             try
             {
                 if (!File.Exists(gzipsFileName))
@@ -614,7 +635,7 @@ namespace FenlaVex
                 }
 
                 //gzipsファイルを開く
-                FileStream gzipsFs = new FileStream(gzipsFileName, FileMode.Open);
+                gzipsFs = new FileStream(gzipsFileName, FileMode.Open, FileAccess.Read);
                 BinaryReader br = new BinaryReader(gzipsFs);
 
 
@@ -640,7 +661,9 @@ namespace FenlaVex
 
                 for (int i = 0; i < fileNum; i++)
                 {
-                    string unPackFileName = br.ReadString();
+                    // A leading separator (an archive made from a folder path without a trailing one)
+                    // is dropped so that Path.Combine keeps the name under tmpPath.
+                    string unPackFileName = br.ReadString().TrimStart('\\', '/');
                     // This variant joins with Path.Combine instead of concatenation, and the same
                     // path check runs before anything is written.
                     if (!IsPathInsideFolder(tmpPath, Path.Combine(tmpPath, unPackFileName)))
@@ -671,7 +694,7 @@ namespace FenlaVex
                     int size = br.ReadInt32();
                     MemoryStream outBufFs = new MemoryStream(br.ReadBytes(size));
 
-                    FileStream outFs = new FileStream(outFileName, FileMode.Create);
+                    outFs = new FileStream(outFileName, FileMode.Create);
                     GZipStream gzip = new GZipStream(outBufFs, CompressionMode.Decompress);
 
                     //解凍
@@ -692,6 +715,14 @@ namespace FenlaVex
             catch
             {
                 return (false);
+            }
+            finally
+            {
+                // 失敗や途中で戻る場合もファイルを閉じる
+                if (null != outFs)
+                    outFs.Close();
+                if (null != gzipsFs)
+                    gzipsFs.Close();
             }
         }
 

@@ -27,7 +27,7 @@ namespace FenlaVex
                 return false;
             }
 
-            if (!Directory.Exists(Path.GetDirectoryName(outFileName)))
+            if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(outFileName))))
             {
                 //暗合化後のファイルの保存先フォルダが無い
                 return false;
@@ -41,23 +41,22 @@ namespace FenlaVex
                 //初期化ベクタを決める。キーとして使える文字は8文字
                 desKey.IV = ResizeBytesArray(Encoding.UTF8.GetBytes(key), desKey.IV.Length);
 
-                FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-                byte[] src = new byte[fileStream.Length];
-                fileStream.Read(src, 0, src.Length);
-                fileStream.Close();
+                byte[] src;
+                using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+                {
+                    src = new byte[fileStream.Length];
+                    fileStream.Read(src, 0, src.Length);
+                }
 
-                //暗号化ファイルの書き込み用ストリーム
-                FileStream outFileStream = new FileStream(outFileName, FileMode.Create, FileAccess.Write);
                 ICryptoTransform desEncrypt = desKey.CreateEncryptor();
+                //暗号化ファイルの書き込み用ストリーム(失敗しても閉じる)
+                using (FileStream outFileStream = new FileStream(outFileName, FileMode.Create, FileAccess.Write))
                 //書き込み用のCryptoStreamを作成
-                CryptoStream encStream = new CryptoStream(outFileStream, desEncrypt, CryptoStreamMode.Write);
-
-                //読み込んだファイルの内容を暗号化して書き込む
-                encStream.Write(src, 0, src.Length);
-
-                //閉じる
-                encStream.Close();
-                outFileStream.Close();
+                using (CryptoStream encStream = new CryptoStream(outFileStream, desEncrypt, CryptoStreamMode.Write))
+                {
+                    //読み込んだファイルの内容を暗号化して書き込む
+                    encStream.Write(src, 0, src.Length);
+                }
             }
             catch
             {
@@ -83,7 +82,7 @@ namespace FenlaVex
                 return false;
             }
 
-            if (!Directory.Exists(Path.GetDirectoryName(outFileName)))
+            if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(outFileName))))
             {
                 //復号化されたデータの保存先フォルダが無い
                 return false;
@@ -98,26 +97,22 @@ namespace FenlaVex
                 //初期化ベクタを決める。キーとして使える文字は8文字
                 desKey.IV = ResizeBytesArray(Encoding.UTF8.GetBytes(key), desKey.IV.Length);
 
-                //暗号化ファイル
-                FileStream encFileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                 ICryptoTransform desDecrypt = desKey.CreateDecryptor();
+                //暗号化ファイル(パスワード違いなどで失敗しても閉じる)
+                using (FileStream encFileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 //CryptoStreamオブジェクトを作成
-                CryptoStream decStream = new CryptoStream(encFileStream, desDecrypt, CryptoStreamMode.Read);
+                using (CryptoStream decStream = new CryptoStream(encFileStream, desDecrypt, CryptoStreamMode.Read))
                 //復号化されたデータを保存するストリーム
-                FileStream decFileStream = new FileStream(outFileName, FileMode.Create, FileAccess.Write);
-
-                //decFileに、復号化した内容を書き込む
-                byte[] buffer = new byte[256];
-                int bytesRead;
-                while ((bytesRead = decStream.Read(buffer, 0, buffer.Length)) > 0)
+                using (FileStream decFileStream = new FileStream(outFileName, FileMode.Create, FileAccess.Write))
                 {
-                    decFileStream.Write(buffer, 0, bytesRead);
+                    //decFileに、復号化した内容を書き込む
+                    byte[] buffer = new byte[256];
+                    int bytesRead;
+                    while ((bytesRead = decStream.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        decFileStream.Write(buffer, 0, bytesRead);
+                    }
                 }
-
-                //閉じる
-                decStream.Close();
-                encFileStream.Close();
-                decFileStream.Close();
             }
             catch
             {

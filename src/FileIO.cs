@@ -126,7 +126,7 @@ namespace FenlaVex
             public static string ChangeFileKind(string pathName, string extension)
             {
                 //元の拡張子ではなかった場合
-                if (!Path.GetExtension(pathName).Equals(extension))
+                if (!Path.GetExtension(pathName).Equals(extension, StringComparison.CurrentCultureIgnoreCase))
                 {
                     //ファイル名に拡張子を付けて返す
                     pathName += extension;
@@ -418,9 +418,10 @@ namespace FenlaVex
                 try
                 {
                     //  ファイルに出力する
-                    StreamWriter wr = new StreamWriter(filePath, false, Encoding.UTF8);
-                    wr.WriteLine(strContent);
-                    wr.Close();
+                    using (StreamWriter wr = new StreamWriter(filePath, false, Encoding.UTF8))
+                    {
+                        wr.WriteLine(strContent);
+                    }
 
                     bResult = true;
                 }
@@ -543,6 +544,8 @@ namespace FenlaVex
                     uint fileSizeHigh;
                     uint fileSizeLow;
                     fileSizeLow = GetCompressedFileSizeW(file, out fileSizeHigh);
+                    // 0xFFFFFFFF with an error set means the call failed (INVALID_FILE_SIZE)
+                    if (fileSizeLow == 0xFFFFFFFF && Marshal.GetLastWin32Error() != 0) return 0;
 
                     ulong realFileSize = ((ulong)fileSizeHigh << 32 | fileSizeLow);
                     return ((long)realFileSize + clusterSize - 1) / clusterSize * clusterSize;
@@ -557,7 +560,7 @@ namespace FenlaVex
             /// <summary>
             /// ファイルのディスク上のサイズを取得する
             /// </summary>
-            [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
+            [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
             [return: MarshalAs(UnmanagedType.U4)]
             private static extern uint GetCompressedFileSizeW(
                 [In][MarshalAs(UnmanagedType.LPWStr)] string lpFileName,

@@ -132,7 +132,7 @@ namespace FenlaVex
             {
                 var paths = Directory.GetFiles(dir, "*", SearchOption.AllDirectories);
                 int trimlen = dir.Length;
-                if (!dir.EndsWith("/"))
+                if (!dir.EndsWith("/") && !dir.EndsWith("\\"))
                 {
                     trimlen++;
                 }

@@ -31,21 +31,21 @@ namespace FenlaVex
 
         public void SaveFile(string _fileName)
         {
-            // FileMode.Create truncates an existing file. Exceptions propagate and would leave the
-            // stream open.
-            var fs = new FileStream(_fileName, System.IO.FileMode.Create);
-            var sw = new System.IO.StreamWriter(fs, Encoding.UTF8);
-            XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
+            // FileMode.Create truncates an existing file. Exceptions propagate; the stream is
+            // closed either way.
+            using (var fs = new FileStream(_fileName, System.IO.FileMode.Create))
+            using (var sw = new System.IO.StreamWriter(fs, Encoding.UTF8))
+            {
+                XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
 
-            // An empty prefix and namespace suppress the default xsi/xsd declarations on the root
-            // element.
-            ns.Add(string.Empty, string.Empty);
-            XmlSerializer xs = new XmlSerializer(typeof(iscpi));
-            xs.Serialize(sw, cpi, ns);
+                // An empty prefix and namespace suppress the default xsi/xsd declarations on the root
+                // element.
+                ns.Add(string.Empty, string.Empty);
+                XmlSerializer xs = new XmlSerializer(typeof(iscpi));
+                xs.Serialize(sw, cpi, ns);
 
-            sw.Flush();
-            sw.Close();
-            fs.Close();
+                sw.Flush();
+            }
         }
 
         /// <summary>
@@ -56,16 +56,15 @@ namespace FenlaVex
         {
             try
             {
-                // XMLファイルをクラスに変換
-                var fs = new FileStream(_fileName, System.IO.FileMode.Open);
-
-                var xe = new XmlSerializer(typeof(iscpi));
-                var t1 = (iscpi)xe.Deserialize(fs);
-                // Clone round-trips through XmlSerializer, so cpi shares no references with the
-                // deserialised object.
-                cpi = t1.Clone();
-
-                fs.Close();
+                // XMLファイルをクラスに変換(読めなくてもファイルは閉じる)
+                using (var fs = new FileStream(_fileName, System.IO.FileMode.Open))
+                {
+                    var xe = new XmlSerializer(typeof(iscpi));
+                    var t1 = (iscpi)xe.Deserialize(fs);
+                    // Clone round-trips through XmlSerializer, so cpi shares no references with the
+                    // deserialised object.
+                    cpi = t1.Clone();
+                }
 
                 return true;
             }
@@ -90,11 +89,12 @@ namespace FenlaVex
                 return false;
             }
     
-            // Expects the listed files in a "data" folder next to the iscpi file.
+            // Expects the listed files in a "data" folder next to the iscpi file; without it the
+            // check fails.
             var dirInfo = new System.IO.DirectoryInfo(Path.Combine(Path.GetDirectoryName(_fileName), "data"));
             // The count is taken from the top folder only, but the name check below walks
             // subfolders too.
-            if (cpi.data.file.Count != dirInfo.GetFiles().Length)
+            if (!dirInfo.Exists || cpi.data.file.Count != dirInfo.GetFiles().Length)
             {
                 // ファイル数が違う
                 return false;

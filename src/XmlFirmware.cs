@@ -49,14 +49,13 @@ namespace FenlaVex
 
         private void LoadFile(string _fileName)
         {
-            // Unlike the iscpi loader, errors here are not caught.
-            var fs = new FileStream(_fileName, System.IO.FileMode.Open);
-
-            var xe = new XmlSerializer(typeof(isfw));
-            var t1 = (isfw)xe.Deserialize(fs);
-            fw = t1.Clone();
-
-            fs.Close();
+            // Unlike the iscpi loader, errors here are not caught; the file is closed either way.
+            using (var fs = new FileStream(_fileName, System.IO.FileMode.Open))
+            {
+                var xe = new XmlSerializer(typeof(isfw));
+                var t1 = (isfw)xe.Deserialize(fs);
+                fw = t1.Clone();
+            }
         }
     }
 

@@ -25,6 +25,9 @@ namespace FenlaVex.Tests
             Assert.NotEqual(File.ReadAllBytes(plain), File.ReadAllBytes(enc));
             Assert.True(Encryption.DecryptFile(enc, dec, Encryption.KEY));
             Assert.Equal(File.ReadAllBytes(plain), File.ReadAllBytes(dec));
+            // 誤ったパスワードで失敗しても、ファイルは開いたまま残らず正しいパスワードでやり直せる
+            Assert.False(Encryption.DecryptFile(enc, dec, "wrong"));
+            Assert.True(Encryption.DecryptFile(enc, dec, Encryption.KEY));
 
             string tmp = Temp.NewFolder();
             string unEncrypted = FileIO.UnEncryptedFile(enc, false, tmp);
@@ -79,12 +82,14 @@ namespace FenlaVex.Tests
         {
             string project = MakeProject();
             string archive = Path.Combine(dir, "out", "p.ipp");
-            // フォルダ名の末尾に区切りがなければ格納名は区切りで始まる(Decompress用)
+            // フォルダ名の末尾に区切りがなければ格納名は区切りで始まる
             Assert.Equal(archive, CommonUtil.CompressProject(archive, project));
             Assert.True(CommonUtil.Decompress(archive, Path.Combine(dir, "x1"), "test"));
             AssertSameTree(project, Path.Combine(dir, "x1"));
+            Assert.True(CommonUtil.DecompressDownLoad(archive, Path.Combine(dir, "x3"), "test"));
+            AssertSameTree(project, Path.Combine(dir, "x3"));
 
-            // 末尾に区切りがあれば相対名で格納される(DecompressDownLoad用)
+            // 末尾に区切りがあれば相対名で格納される
             string download = Path.Combine(dir, "d.ipp");
             Assert.Equal(download, CommonUtil.CompressProject(download, project + Path.DirectorySeparatorChar));
             Assert.True(CommonUtil.DecompressDownLoad(download, Path.Combine(dir, "x2"), "test"));

@@ -115,6 +115,7 @@ namespace FenlaVex.Tests
             Assert.Equal("IS730-4WQ", loaded.cpi.Model.modelcode);
 
             // データフォルダは <iscpiのフォルダ>\data
+            Assert.False(loaded.CheckIScpiFileConsistency(file));
             string data = Path.Combine(Path.GetDirectoryName(file), "data");
             Directory.CreateDirectory(data);
             File.WriteAllText(Path.Combine(data, "a.dat"), "a");
@@ -126,6 +127,8 @@ namespace FenlaVex.Tests
 
             File.WriteAllText(file, "<iscpi><data>");
             Assert.Null(InfoSOSA_CompiledProjectInfo.LoadCompileDataFromFile(file));
+            // 読めなかったファイルにはそのまま保存し直せる
+            info.SaveFile(file);
             Assert.Null(InfoSOSA_CompiledProjectInfo.LoadCompileDataFromFile(Path.Combine(dir, "none.IScpi")));
         }
     }
