@@ -43,9 +43,10 @@ namespace FenlaVex
 		    int i = 0;
 		
 		    // The whole iLength window is zeroed first, so the bytes after the text act as the
-		    // null terminator. Example: "AB" into 4 bytes gives 41 42 00 00 and returns 4.
+		    // null terminator. Example: "AB" into 4 bytes gives 41 42 00 00 and returns 4. A longer
+		    // text is cut to iLength - 1 bytes so the last byte stays the terminator.
 		    SetByteData(ref byDest, iOffset, 0, iLength);
-		    for (i = 0; i <= strSrc.Length - 1; i++)
+		    for (i = 0; i <= Math.Min(strSrc.Length, iLength - 1) - 1; i++)
 		    {
                 // Strings.Asc gives the code in the system ANSI code page. A value outside 0 to
                 // 255 makes Convert.ToByte throw OverflowException.
@@ -70,9 +71,9 @@ namespace FenlaVex
             byte[] byteText;
 
             // The encoded length can exceed the character count, since "é" becomes 2 bytes. No
-            // terminating zero is written after the text.
+            // terminating zero is written after the text, and at most iLength bytes are copied.
             byteText = Encoding.UTF8.GetBytes(strSrc);
-            iSize = byteText.Length;
+            iSize = Math.Min(byteText.Length, iLength);
             SetByteData(ref byDest, iOffset, 0, iSize);
             for (i = 0; i <= iSize - 1; i++)
             {
@@ -98,7 +99,7 @@ namespace FenlaVex
 
             System.Text.Encoding sjis = System.Text.Encoding.GetEncoding("shift_jis");
             byteText = sjis.GetBytes(strSrc);
-            iSize = byteText.Length;
+            iSize = Math.Min(byteText.Length, iLength);
             SetByteData(ref byDest, iOffset, 0, iSize);
             for (i = 0; i <= iSize - 1; i++)
             {

@@ -26,6 +26,11 @@ namespace FenlaVex
 		public bool Open(string p共有メモリ名)
 		{
 			共有メモリ名 = p共有メモリ名;
+			// 開き直す場合は前のMutexを解放する
+			if (共有メモリの排他制御用Mutex != null)
+			{
+				共有メモリの排他制御用Mutex.Dispose();
+			}
 			共有メモリの排他制御用Mutex = new Mutex(false, p共有メモリ名 + "_Mutex");
 
 
@@ -122,6 +127,7 @@ namespace FenlaVex
 				if (disposing)
 				{
 					Close();
+					共有メモリの排他制御用Mutex.Dispose();
 				}
 
 				disposedValue = true;

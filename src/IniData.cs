@@ -728,7 +728,7 @@ namespace FenlaVex
             // CultureInfo.ToString yields the culture name, for example "ja-JP", which is the same
             // form LoadIni parses back with new CultureInfo.
             setIniString(INI_KEY_DFT_LANG, __langInitFlag.ToString());
-            setIniString(INI_KEY_RESTARTED_PROJ, __langInitFlag.ToString());
+            setIniString(INI_KEY_RESTARTED_PROJ, __currProjPath);
             setIniString(IniData.INI_KEY_HI_OPTION_VISIBLE, _isHiOptionVisible.ToString());
             
             setIniString(IniData.INI_MAX_BUILDER_COUNT, _MaxBuilderCount.ToString());

@@ -25,22 +25,29 @@ namespace FenlaVex
         public static bool version_str_to_int(string _ver, ref int _major, ref int _forward, ref int _backward, ref int _build)
         {
             string[] _array = _ver.Split('.');
-            if (_array.Length >= 1)
+            // 数字でない部分があれば変換できない
+            try
             {
-                _major = Convert.ToInt32(_array[0]);
-                if (_array.Length >= 2)
+                if (_array.Length >= 1)
                 {
-                    _forward = Convert.ToInt32(_array[1]);
-                    if (_array.Length >= 3)
+                    _major = Convert.ToInt32(_array[0]);
+                    if (_array.Length >= 2)
                     {
-                        _backward = Convert.ToInt32(_array[2]);
-                        if (_array.Length >= 4)
+                        _forward = Convert.ToInt32(_array[1]);
+                        if (_array.Length >= 3)
                         {
-                            _build = Convert.ToInt32(_array[3]);
+                            _backward = Convert.ToInt32(_array[2]);
+                            if (_array.Length >= 4)
+                            {
+                                _build = Convert.ToInt32(_array[3]);
+                            }
                         }
                     }
+                    return true;
                 }
-                return true;
+            }
+            catch (FormatException)
+            {
             }
             return false;
         }

@@ -41,11 +41,11 @@ namespace FenlaVex
         {
             // AddDllDirectoryでパス追加ができるように設定
             SetDefaultDllDirectories(LOAD_LIBRARY_SEARCH_DEFAULT_DIRS);        // C:\Windows\system32とクライアント環境の\System32\downlevel
-            // Uses the working directory, which is not necessarily the exe folder; both are added
-            // below.
-            string installFolder = Environment.CurrentDirectory;
+            // The folder of this assembly, not the working directory, which anyone may have set
+            // and whose DLLs must not be searched.
+            string installFolder = System.IO.Directory.GetParent(System.Reflection.Assembly.GetExecutingAssembly().Location).FullName;
 
-            // カレントディレクトリ
+            // インストールフォルダ
             AddDllDirectory(installFolder);
             // 本体ファイル(アセンブリ)が置いてあるフォルダ
             AddDllDirectory(System.IO.Directory.GetParent(System.Reflection.Assembly.GetExecutingAssembly().Location).FullName);

@@ -64,6 +64,9 @@ namespace FenlaVex
 					int intWidth = 0;
 					intWidth = source.Width;
 					intHeight = source.Height;
+					// 1色あたりの階調の最大値(colorBitを3色で分ける。12bitなら15、3bitなら1)
+					int intMaxLevel = (1 << (colorBit / 3)) - 1;
+					double dblStep = 255.0 / intMaxLevel;
 					// Arrays are indexed [channel, x, y]; three full double and int planes are
 					// held at once, so memory grows with image area.
 					double[,,] dblSourceColor = new double[3, intWidth, intHeight];
@@ -75,11 +78,12 @@ namespace FenlaVex
 						for (int j = 0; j < intWidth; j++)
 						{
 							Color pixel = source.GetPixel(j, i);
-							// Channels are scaled to a 0..15 range (16 levels per channel, 4096
-							// colours), e.g. 255 becomes 15.0 and 136 becomes 8.0.
-							dblSourceColor[0, j, i] = ((double)pixel.R / 17); // 255 / 15 = 17
-							dblSourceColor[1, j, i] = ((double)pixel.G / 17);
-							dblSourceColor[2, j, i] = ((double)pixel.B / 17);
+							// Channels are scaled to a 0..intMaxLevel range; for 12 bits that is 0..15
+							// (16 levels per channel, 4096 colours), e.g. 255 becomes 15.0 and 136
+							// becomes 8.0.
+							dblSourceColor[0, j, i] = ((double)pixel.R / dblStep); // 255 / 15 = 17
+							dblSourceColor[1, j, i] = ((double)pixel.G / dblStep);
+							dblSourceColor[2, j, i] = ((double)pixel.B / dblStep);
 						}
 					}
 					
@@ -87,13 +91,13 @@ namespace FenlaVex
 					switch (method)
 					{
 						case (int)SubtractiveMethod.RandomDithering1:
-							ExecuteRandomDithering1(ref intWidth, ref intHeight, ref dblSourceColor, ref intOutputColor);
+							ExecuteRandomDithering1(ref intWidth, ref intHeight, ref dblSourceColor, ref intOutputColor, intMaxLevel);
 							break;
 						case (int)SubtractiveMethod.RandomDithering2:
-							ExecuteRandomDithering2(ref intWidth, ref intHeight, ref dblSourceColor, ref intOutputColor);
+							ExecuteRandomDithering2(ref intWidth, ref intHeight, ref dblSourceColor, ref intOutputColor, intMaxLevel);
 							break;
 						default:
-							ExecuteNoneDithering(ref intWidth, ref intHeight, ref dblSourceColor, ref intOutputColor);
+							ExecuteNoneDithering(ref intWidth, ref intHeight, ref dblSourceColor, ref intOutputColor, intMaxLevel);
 							break;
 					}
 					
@@ -102,9 +106,9 @@ namespace FenlaVex
 					{
 						for (int j = 0; j < intWidth; j++)
 						{
-							// Levels 0..15 times 17 map back to 0..255, so 15 gives 255 and 8
+							// Levels times the step map back to 0..255; for 12 bits 15 gives 255 and 8
 							// gives 136.
-							source.SetPixel(j, i, Color.FromArgb((intOutputColor[0, j, i]*17) , (intOutputColor[1, j, i]*17) ,(intOutputColor[2, j, i]*17)));
+							source.SetPixel(j, i, Color.FromArgb((int)(intOutputColor[0, j, i]*dblStep) , (int)(intOutputColor[1, j, i]*dblStep) ,(int)(intOutputColor[2, j, i]*dblStep)));
 						}
 					}
 					
@@ -121,7 +125,7 @@ namespace FenlaVex
 		/// <summary>
 		/// 減色模様付け加工（Noneモード）
 		/// </summary>
-		private static void ExecuteNoneDithering(ref int ImageWidth, ref int ImageHeight, ref double[,,] SourceColor, ref int[,,] OutputColor)
+		private static void ExecuteNoneDithering(ref int ImageWidth, ref int ImageHeight, ref double[,,] SourceColor, ref int[,,] OutputColor, int MaxLevel)
 		{
 			try
 			{
@@ -131,7 +135,7 @@ namespace FenlaVex
 					{
 						for (int j = 0; j < ImageWidth; j++)
 						{
-							OutputColor[k, j, i] = (int)Math.Min(Math.Max(SourceColor[k, j, i], 0), 15);
+							OutputColor[k, j, i] = (int)Math.Min(Math.Max(SourceColor[k, j, i], 0), MaxLevel);
 						}
 					}
 				}
@@ -146,7 +150,7 @@ namespace FenlaVex
 		/// 減色模様付け加工（パターン１）
 		/// 　右方向に7/16、左斜め下方向3/16、下方向5/16、右下方向1/16の配分を加算
 		/// </summary>
-		private static void ExecuteRandomDithering1(ref int ImageWidth, ref int ImageHeight, ref double[,,] SourceColor, ref int[,,] OutputColor)
+		private static void ExecuteRandomDithering1(ref int ImageWidth, ref int ImageHeight, ref double[,,] SourceColor, ref int[,,] OutputColor, int MaxLevel)
 		{
 			try
 			{
@@ -163,7 +167,7 @@ namespace FenlaVex
 						for (int j = 0; j < ImageWidth; j++)
 						{
 							// 修正値を補正したカラーコードを求める
-							intColor = (int)Math.Min(Math.Max(SourceColor[k, j, i] + dblAN[j + 1, i], 0), 15);
+							intColor = (int)Math.Min(Math.Max(SourceColor[k, j, i] + dblAN[j + 1, i], 0), MaxLevel);
 							OutputColor[k, j, i] = intColor;
 
 							// 丸め誤差を計算
@@ -193,7 +197,7 @@ namespace FenlaVex
 		/// <summary>
 		/// 減色模様付け加工（パターン２）
 		/// </summary>
-		private static void ExecuteRandomDithering2(ref int ImageWidth, ref int ImageHeight, ref double[,,] SourceColor, ref int[,,] OutputColor)
+		private static void ExecuteRandomDithering2(ref int ImageWidth, ref int ImageHeight, ref double[,,] SourceColor, ref int[,,] OutputColor, int MaxLevel)
 		{
 			try
 			{
@@ -210,7 +214,7 @@ namespace FenlaVex
 						for (int j = 0; j < ImageWidth; j++)
 						{
 							// 修正値を補正したカラーコードを求める
-							intColor = (int)Math.Min(Math.Max(SourceColor[k, j, i] + dblAN[j + 2, i], 0), 15);
+							intColor = (int)Math.Min(Math.Max(SourceColor[k, j, i] + dblAN[j + 2, i], 0), MaxLevel);
 							OutputColor[k, j, i] = intColor;
 
 							// 丸め誤差を計算

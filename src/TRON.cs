@@ -49,7 +49,7 @@ namespace FenlaVex
             string fn = className + "." + menberName;
 
             var n = CalledLevel;
-            Trace.WriteLine(string.Format(string.Format("{0}:{1}, {2}, {3}, \"{4}\", {5}({6})", Platform.CurrentProcessId, No, Indent(n), fn, msg, TrimSourcesDir(sorucePath), lineNumber)));
+            Trace.WriteLine(string.Format("{0}:{1}, {2}, {3}, \"{4}\", {5}({6})", Platform.CurrentProcessId, No, Indent(n), fn, msg, TrimSourcesDir(sorucePath), lineNumber));
         }
 
         private static int CalledLevel

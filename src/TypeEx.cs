@@ -7,7 +7,7 @@ namespace FenlaVex
     {
         /// <summary>
         /// Reads a public static field by reflection (GetValue(null)). The value is taken only when
-        /// its runtime type is exactly T, with no conversion.
+        /// it is not null and its runtime type is exactly T, with no conversion.
         /// </summary>
         public static bool GetField<T>(Type type, string fieldName, out T value)
         {
@@ -19,7 +19,7 @@ namespace FenlaVex
                 if (null != f)
                 {
                     var v = f.GetValue(null);
-                    if (v.GetType().Equals(typeof(T)))
+                    if (null != v && v.GetType().Equals(typeof(T)))
                     {
                         value = (T)v;
                         ret = true;

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 
 namespace FenlaVex
@@ -18,19 +19,33 @@ namespace FenlaVex
             // A new dialog per call; one instance must not run two Run calls at once, since they
             // would share this field.
             進捗表示ダイアログ = new 進捗表示From(wattingMessage);
+            Exception workError = null;
 
             // Work starts from Load so the window handle exists before the worker can call Invoke
             // on the dialog.
             進捗表示ダイアログ.Load += (sender, e) =>
             {
                 Task.Run(() => {
-                    entry(this);
+                    try
+                    {
+                        entry(this);
+                    }
+                    catch (Exception ex)
+                    {
+                        // 例外で終わった処理も画面を閉じ、Runの呼び出し元に伝える
+                        workError = ex;
+                        Finish(-1);
+                    }
                 });
             };
 
             // Blocks until Finish closes the dialog; entry must call Finish on every path,
-            // including after a cancel or an exception, or this never returns.
+            // including after a cancel, or this never returns. An exception from entry closes the
+            // dialog and is thrown again here.
             進捗表示ダイアログ.ShowDialog();
+            進捗表示ダイアログ.Dispose();
+            if (workError != null)
+                ExceptionDispatchInfo.Capture(workError).Throw();
 
             // A cancel always wins over the code passed to Finish: -1 is returned even if the work
             // completed.

@@ -136,51 +136,51 @@ namespace InfoSOSA_Library
                     }
                 }
 
-                StreamWriter file = new System.IO.StreamWriter(this._fileName, true);   // append mode
-
-                // 凡例出力
-                if(!fileSizeOver)
+                // 書き込みに失敗してもファイルは閉じる
+                using (StreamWriter file = new System.IO.StreamWriter(this._fileName, true))   // append mode
                 {
-                    file.WriteLine("**********************************************************");
-                    file.WriteLine("*****                                                *****");
-                    file.WriteLine("*****               データ取込ログ                   *****");
-                    file.WriteLine("*****  (最新のデータは当ファイルの最下行にあります)  *****");
-                    file.WriteLine("*****                                                *****");
-                    file.WriteLine("**********************************************************");
-                    string str = "日付".PadRight(9);
-                    str = str + "時刻".PadRight(8);
-                    str = str + "レベル".PadRight(5);
-                    str = str + "関数名".PadRight(27);
-                    str = str + "ログ";
-                    file.WriteLine(str);                        // イベント
+                    // 凡例出力
+                    if(!fileSizeOver)
+                    {
+                        file.WriteLine("**********************************************************");
+                        file.WriteLine("*****                                                *****");
+                        file.WriteLine("*****               データ取込ログ                   *****");
+                        file.WriteLine("*****  (最新のデータは当ファイルの最下行にあります)  *****");
+                        file.WriteLine("*****                                                *****");
+                        file.WriteLine("**********************************************************");
+                        string str = "日付".PadRight(9);
+                        str = str + "時刻".PadRight(8);
+                        str = str + "レベル".PadRight(5);
+                        str = str + "関数名".PadRight(27);
+                        str = str + "ログ";
+                        file.WriteLine(str);                        // イベント
+                    }
+
+                    //データ出力
+                    string dateString = datetime.ToShortDateString();
+                    string timeString = datetime.ToLongTimeString();
+                    string levelString = logLevel.ToString();
+                    StackTrace stackTrace = new StackTrace();
+                    string extendString = stackTrace.ToString();
+
+                    const int DATE_CAPTION_WIDTH = 8;
+                    const int TIME_CAPTION_WIDTH = 9;
+                    const int LEVEL_CAPTION_WIDTH = 8;
+                    const int FUNCTION_CAPTION_WIDTH = 30;
+
+                    string textWithPad = dateString.PadRight(DATE_CAPTION_WIDTH) + timeString.PadRight(TIME_CAPTION_WIDTH) + levelString.PadRight(LEVEL_CAPTION_WIDTH) + extendString.PadRight(FUNCTION_CAPTION_WIDTH) + text;
+
+                    string extend = "";
+                    if (1 < stackTrace.FrameCount)
+                    {
+                        extend = stackTrace.GetFrame(1).GetMethod().ToString() + ":";
+                    }
+
+                    // Overwrites the first layout. The function column shows only the immediate caller
+                    // (frame 1), not the whole stack trace.
+                    textWithPad = dateString.PadRight(DATE_CAPTION_WIDTH + 3) + timeString.PadRight(TIME_CAPTION_WIDTH + 1) + levelString.PadRight(LEVEL_CAPTION_WIDTH) + extend.PadRight(FUNCTION_CAPTION_WIDTH) + text;
+                    file.WriteLine(textWithPad);
                 }
-
-                //データ出力
-                string dateString = datetime.ToShortDateString();
-                string timeString = datetime.ToLongTimeString();
-                string levelString = logLevel.ToString();
-                StackTrace stackTrace = new StackTrace();
-                string extendString = stackTrace.ToString();
-
-                const int DATE_CAPTION_WIDTH = 8;
-                const int TIME_CAPTION_WIDTH = 9;
-                const int LEVEL_CAPTION_WIDTH = 8;
-                const int FUNCTION_CAPTION_WIDTH = 30;
-
-                string textWithPad = dateString.PadRight(DATE_CAPTION_WIDTH) + timeString.PadRight(TIME_CAPTION_WIDTH) + levelString.PadRight(LEVEL_CAPTION_WIDTH) + extendString.PadRight(FUNCTION_CAPTION_WIDTH) + text;
-
-                string extend = "";
-                if (1 < stackTrace.FrameCount)
-                {
-                    extend = stackTrace.GetFrame(1).GetMethod().ToString() + ":";
-                }
-
-                // Overwrites the first layout. The function column shows only the immediate caller
-                // (frame 1), not the whole stack trace.
-                textWithPad = dateString.PadRight(DATE_CAPTION_WIDTH + 3) + timeString.PadRight(TIME_CAPTION_WIDTH + 1) + levelString.PadRight(LEVEL_CAPTION_WIDTH) + extend.PadRight(FUNCTION_CAPTION_WIDTH) + text;
-                file.WriteLine(textWithPad);
-                file.Close();
-                file.Dispose();
             }
             catch
             {

@@ -181,6 +181,12 @@ namespace FenlaVex.Tests
                 w.Finish(7);
             });
             Assert.Equal(7, code);
+
+            // 処理が例外で終わっても画面は閉じ、例外はRunの呼び出し元に届く
+            Assert.Throws<InvalidOperationException>(() => new 進捗表示付きWorkerThread().Run("処理中", w =>
+            {
+                throw new InvalidOperationException();
+            }));
         }
 
         [Fact]
@@ -227,6 +233,16 @@ namespace FenlaVex.Tests
                 {
                     Color c = bmp.GetPixel(x, y);
                     Assert.True(c.R % 17 == 0 && c.G % 17 == 0 && c.B % 17 == 0, c.ToString());
+                }
+            }
+            // 3bit(8色)では各色が0か255になる
+            Bitmap few = SubtractiveColor.Subtractive(Gradient(), 3);
+            for (int y = 0; y < 16; y++)
+            {
+                for (int x = 0; x < 16; x++)
+                {
+                    Color c = few.GetPixel(x, y);
+                    Assert.True(new[] { c.R, c.G, c.B }.All(v => v == 0 || v == 255), c.ToString());
                 }
             }
             // 12bitを超える色数は減色しない

@@ -133,6 +133,7 @@ namespace FenlaVex.Tests
                 TRON.Init(file);
                 TRON.Memo("開始", this);
                 TRON.Memo("次", "画面");
+                TRON.Memo("値{1}", "画面");
             }
             finally
             {
@@ -144,7 +145,9 @@ namespace FenlaVex.Tests
             Assert.Contains(", FenlaVex.Tests.TronTests.InitAndMemoWriteTheTrace, \"開始\", ", lines[1]);
             Assert.Contains(Platform.CurrentProcessId + ":2, ", lines[2]);
             Assert.Contains(", 画面.InitAndMemoWriteTheTrace, \"次\", ", lines[2]);
-            Assert.Equal(2, TRON.No);
+            // 中括弧を含む文言もそのまま書く
+            Assert.Contains(", 画面.InitAndMemoWriteTheTrace, \"値{1}\", ", lines[3]);
+            Assert.Equal(3, TRON.No);
         }
     }
 }

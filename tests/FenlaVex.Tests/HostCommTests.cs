@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -293,6 +294,15 @@ namespace FenlaVex.Tests
             byte[] dest = new byte[3];
             Assert.Equal(2, ByteUtil.CopyByteToByte(ref b, 0, ref dest, 1, 2));
             Assert.Equal(new byte[] { 0, 0x82, 0xA0 }, dest);
+
+            // 最大バイト数を超える文字列は領域内で切り詰める(cd形式はnullで終わる)
+            string abcd = "ABCD";
+            ByteUtil.SetByteData(ref b, 0, 0xEE, 8);
+            Assert.Equal(4, ByteUtil.CopyStrToByte(ref abcd, ref b, 1, 4));
+            Assert.Equal(new byte[] { 0xEE, 0x41, 0x42, 0x43, 0, 0xEE }, b.Take(6));
+            string ee = "éé";
+            Assert.Equal(3, ByteUtil.CopyStrToByteUTF8(ref ee, ref b, 0, 3));
+            Assert.Equal(new byte[] { 0xC3, 0xA9, 0xC3, 0x43 }, b.Take(4));
         }
     }
 }
