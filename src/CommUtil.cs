@@ -193,6 +193,11 @@ namespace FenlaVex
             }
             catch
             {
+                // 接続できなかったソケットは閉じる(opendが立たないのでPortCloseでは閉じない)
+                if (PortType.PT_LAN == portParam.portType && null != dlSock)
+                {
+                    dlSock.Close();
+                }
                 return false;
             }
         }
@@ -254,9 +259,10 @@ namespace FenlaVex
                     {
                         case PortType.PT_SERIAL:
                             comPort.Close();
-                            // The SerialPort is disposed here, while the constructor is the only
-                            // place that creates comPort.
+                            // The SerialPort is disposed here and a new one is made so that a
+                            // later serial open works.
                             comPort.Dispose();
+                            comPort = new SerialPort();
                             portParam.opend = false;
                             break;
 
@@ -264,9 +270,16 @@ namespace FenlaVex
                             // A fixed 1.5 s pause before shutdown, so every LAN close blocks the
                             // caller that long.
                             Thread.Sleep(1500);
-                            dlSock.Shutdown(SocketShutdown.Both);
-                            dlSock.Close();
-                            portParam.opend = false;
+                            try
+                            {
+                                dlSock.Shutdown(SocketShutdown.Both);
+                            }
+                            finally
+                            {
+                                // 相手から切断されていてShutdownが失敗しても閉じる
+                                dlSock.Close();
+                                portParam.opend = false;
+                            }
                             break;
 
                         default:
@@ -285,7 +298,8 @@ namespace FenlaVex
 
         /// <summary>
         /// Reads and drops whatever is pending, 256 bytes at a time. In LAN mode each poll waits up
-        /// to 100000 µs (0.1 s), so this returns only after 0.1 s with nothing arriving.
+        /// to 100000 µs (0.1 s), so this returns only after 0.1 s with nothing arriving, or once the
+        /// peer has closed.
         /// </summary>
         public bool RecvBuffClear()
         {
@@ -304,7 +318,11 @@ namespace FenlaVex
                     case PortType.PT_LAN:
                         while (dlSock.Poll(100000, SelectMode.SelectRead))
                         {
-                            dlSock.Receive(buff);
+                            // 0 means the peer closed; nothing more will arrive
+                            if (0 == dlSock.Receive(buff))
+                            {
+                                break;
+                            }
                         }
                         break;
 
@@ -398,9 +416,9 @@ namespace FenlaVex
                         return false;
                     }
 
-                    // The same timeout is passed to the one-chunk send, where the socket poll
-                    // reads it as microseconds.
-                    send_one = SendData(byteArray, offset + sum_send, Math.Min(p_size - sum_send, 1024), timeout);
+                    // The one-chunk send takes microseconds for the socket poll, so the
+                    // millisecond timeout is converted.
+                    send_one = SendData(byteArray, offset + sum_send, Math.Min(p_size - sum_send, 1024), timeout * 1000);
                     if (0 < send_one)
                     {
                         sum_send += send_one;
@@ -509,7 +527,7 @@ namespace FenlaVex
 
         /// <summary>
         /// Milliseconds since stime, allowing one wrap of the 31-bit counter. With stime =
-        /// 0x7FFFFFF0 and now = 0x10, the result is 0x10 + 0x0F = 31.
+        /// 0x7FFFFFF0 and now = 0x10, the result is 0x10 + 0x10 = 32.
         /// </summary>
         protected uint ElapseTime(uint stime)
         {
@@ -522,7 +540,7 @@ namespace FenlaVex
             }
             else
             {
-                etime = nt + (0x7FFFFFFF - stime);
+                etime = nt + (0x7FFFFFFF - stime) + 1;
             }
             return etime;
 

@@ -339,12 +339,13 @@ namespace FenlaVex
                 {
                     case (int)DownloadUtil.PortType.PT_SERIAL:
                         {
-                            // comPort is static and created only once, so after Dispose a later
-                            // Open on it is expected to throw.
+                            // comPort is static; after Dispose a new one is made so that a later
+                            // Open works.
                             DownloadUtil.comPort.Close();
 
                             // for leak
                             DownloadUtil.comPort.Dispose();
+                            DownloadUtil.comPort = new SerialPort();
                         }
                         break;
                     case (int)DownloadUtil.PortType.PT_LAN:
@@ -352,8 +353,15 @@ namespace FenlaVex
                             // The 1500 ms wait comes before Shutdown and gives the device time to
                             // take the last data before the link closes.
                             Thread.Sleep(1500);
-                            DownloadUtil.dlSock.Shutdown(SocketShutdown.Both);
-                            DownloadUtil.dlSock.Close();
+                            try
+                            {
+                                DownloadUtil.dlSock.Shutdown(SocketShutdown.Both);
+                            }
+                            finally
+                            {
+                                // 接続できなかったり切断されていてShutdownが失敗しても閉じる
+                                DownloadUtil.dlSock.Close();
+                            }
                         }
                         break;
                     default:
@@ -488,10 +496,10 @@ namespace FenlaVex
                             break;
                         case (int)DownloadUtil.PortType.PT_LAN:
                             {
-                                // Poll takes microseconds, so the millisecond timeout passed in is
-                                // a much shorter write wait. Send may return fewer bytes than
-                                // asked for; the loop then resends the remainder.
-                                if (DownloadUtil.dlSock.Poll(timeout, SelectMode.SelectWrite))
+                                // Poll takes microseconds, so the millisecond timeout is converted.
+                                // Send may return fewer bytes than asked for; the loop then resends
+                                // the remainder.
+                                if (DownloadUtil.dlSock.Poll(timeout * 1000, SelectMode.SelectWrite))
                                 {
                                     send = DownloadUtil.dlSock.Send(byteArray, offset + totalSend, send,
                                                         System.Net.Sockets.SocketFlags.None);
@@ -811,6 +819,12 @@ namespace FenlaVex
                     }
 
                     recv = DownloadUtil.RecvData(portParam);
+                    // -1 means the LAN peer closed the connection
+                    if (recv < 0)
+                    {
+                        ret = ErrorCode.EC_ERROR;
+                        break;
+                    }
 
                     if (!recvStart)
                     {
@@ -1024,7 +1038,7 @@ namespace FenlaVex
 
         /// <summary>
         /// This handles one wrap of the masked counter. For example, with a start of int.MaxValue -
-        /// 10 and a current value of 5, the result is 5 + 10 = 15 ms.
+        /// 10 and a current value of 5, the result is 5 + 10 + 1 = 16 ms.
         /// </summary>
         private static uint ElapseTime(uint stime)
         {
@@ -1036,7 +1050,7 @@ namespace FenlaVex
             }
             else
             {
-                elapse = now + ((uint)int.MaxValue - stime);
+                elapse = now + ((uint)int.MaxValue - stime) + 1;
             }
             return elapse;
         }
@@ -1218,10 +1232,9 @@ namespace FenlaVex
 
                                     if (0 < wantSize)
                                     {
-                                        // This test uses a strict greater-than, so a frame that
-                                        // would exactly fill the buffer is also treated as
-                                        // overflow and its bytes are read into a throwaway buffer.
-                                        if (byteArray.Length > recvByteArrayIndex + wantSize)
+                                        // A frame that exactly fills the buffer still fits; a
+                                        // longer one is read into a throwaway buffer.
+                                        if (byteArray.Length >= recvByteArrayIndex + wantSize)
                                         {
                                             recvByteArrayIndex += DownloadUtil.dlSock.Receive(byteArray, recvByteArrayIndex, wantSize
                                                         , System.Net.Sockets.SocketFlags.None);
@@ -1231,9 +1244,9 @@ namespace FenlaVex
                                             // Overflow!!
                                             overFlg = true;
 
-                                            // Ignore
+                                            // Ignore, but count the bytes so the frame can complete
                                             byte[] dummyBuff = new byte[wantSize];
-                                            DownloadUtil.dlSock.Receive(dummyBuff, 0, wantSize
+                                            recvByteArrayIndex += DownloadUtil.dlSock.Receive(dummyBuff, 0, wantSize
                                                         , System.Net.Sockets.SocketFlags.None);
                                         }
                                     }

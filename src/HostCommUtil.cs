@@ -372,15 +372,16 @@ namespace FenlaVex
 
                             if( 0 < diff )
                             {
-                                if( byteArray.Length > recvLen + diff )
+                                if( byteArray.Length >= recvLen + diff )
                                 {
                                     recvLen += dlSock.Receive(byteArray, recvLen, diff, SocketFlags.None);
                                 }
                                 else
                                 {
+                                    // 入りきらない分は読み捨てるが、受信数には数える
                                     overFlowFlg = true;
                                     byte[] discardBuf = new byte[diff];
-                                    dlSock.Receive(discardBuf, 0, diff, SocketFlags.None);
+                                    recvLen += dlSock.Receive(discardBuf, 0, diff, SocketFlags.None);
                                 } 
                             }
 
@@ -580,6 +581,7 @@ namespace FenlaVex
                 {
                     // プリンタからの通信メッセージ用のバッファをクリアする
                     RecvBuffClear();                                      // バッファ削除
+                    saveSeq = seqNum;                                     // 今回送信するシーケンスNo
                     // 送信データの作成と送信
                     byte[] tmpSendBuf = CreateSendDataHost(msgType, seqNum, sendData);              // 送信データ作成
                     retFlag = SendData(tmpSendBuf, 0, tmpSendBuf.Length, ref cancelFlag);           // 送信
@@ -641,6 +643,11 @@ namespace FenlaVex
                     {
                         // 受信に成功した場合は、メッセージの種類を調査する
                         byte msgTypeR = CheckRecvMsgType(portParam, p_rcvBuff, ref saveSeq);
+                        // 応答のシーケンスNoに合わせた場合は、次の送信をその次の番号から行う
+                        if (HOST_COMM_SEQ_NONE != saveSeq)
+                        {
+                            seqNum = saveSeq % (int)HOST_COMM_SEQ_MAX + (int)HOST_COMM_SEQ_MIN;
+                        }
 
                         switch (msgTypeR)
                         {

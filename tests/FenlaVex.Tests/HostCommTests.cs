@@ -79,6 +79,35 @@ namespace FenlaVex.Tests
             {
                 Assert.True(host.PortClose());
             }
+
+            // 応答のシーケンスNoが違えば、次の送信はその次の番号から
+            Assert.True(host.PortOpen(Lan(Peer(s => { s.Receive(new byte[64]); s.Send(Encoding.ASCII.GetBytes("m5000002OK")); }))));
+            byte[] reply = new byte[64];
+            Assert.Equal(CommUtil.ErrorCode.EC_NONE, host.SENDandRECV(HostCommUtil.PTYPE_M, "RD", ref reply, 3000));
+            Assert.Equal(6, host.SeqNum);
+            host.PortClose();
+
+            // 相手が切断していてもバッファクリアは終わる
+            Assert.True(host.PortOpen(Lan(Peer(s => { }))));
+            Thread.Sleep(300);
+            Assert.True(host.RecvBuffClear());
+            host.PortClose();
+
+            // 相手の受信が遅れて送信バッファが一時的に満ちても送り切る
+            Assert.True(host.PortOpen(Lan(Peer(s => { Thread.Sleep(500); while (0 < s.Receive(new byte[65536])) { } }))));
+            bool cancel = false;
+            byte[] data = new byte[4 << 20];
+            Assert.True(host.SendData(data, 0, data.Length, ref cancel));
+            host.PortClose();
+        }
+
+        /// <summary>1回だけ接続を受け、serveの後で切断する相手</summary>
+        private static int Peer(Action<Socket> serve)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            new Thread(() => { using (Socket s = l.AcceptSocket()) { serve(s); } l.Stop(); }) { IsBackground = true }.Start();
+            return ((IPEndPoint)l.LocalEndpoint).Port;
         }
 
         [Fact]
@@ -207,6 +236,14 @@ namespace FenlaVex.Tests
                 Assert.Equal(new[] { "A", "B" }, DownloadUtil.GetHostCommRespValues(answer));
                 int seq = (int)DownloadUtil.HOST_COMM_SEQ_NONE;
                 Assert.Equal(DownloadUtil.PTYPE_m, DownloadUtil.CheckRecvMsgType(port, answer, ref seq));
+
+                // 応答(11バイト)がちょうど入るバッファでは受信でき、入りきらなければあふれ
+                Assert.True(DownloadUtil.SendData(port, request, 0, request.Length, ref cancel, ref cancelTrns));
+                byte[] exact = new byte[11];
+                Assert.Equal(DownloadUtil.ErrorCode.EC_NONE, DownloadUtil.RecvData(port, ref exact, (int)DownloadUtil.HOST_COMM_IDX_L_MSG, 3000u, ref cancel));
+                Assert.True(DownloadUtil.SendData(port, request, 0, request.Length, ref cancel, ref cancelTrns));
+                byte[] small = new byte[10];
+                Assert.Equal(DownloadUtil.ErrorCode.EC_OVERFLOW, DownloadUtil.RecvData(port, ref small, (int)DownloadUtil.HOST_COMM_IDX_L_MSG, 3000u, ref cancel));
             }
             finally
             {
