@@ -127,7 +127,7 @@ namespace FenlaVex
                 // Stops at the first zero byte and returns the count read before it, or iLength if
                 // there is none. Example: 41 42 00 with iLength 5 returns 2.
                 if (bySrc[iOffset + i] == 0) { break; }
-                strDest = strDest + Strings.Chr((int)bySrc[iOffset + i]).ToString();
+                strDest = strDest + Strings.Chr(bySrc[iOffset + i]).ToString();
 		    }
 		
 		    return i;

@@ -368,8 +368,6 @@ namespace FenlaVex
 					tmpList.Add(fileList[i]);
 				}
 				int num = tmpList.Count;
-				string[] inFileName = new string[num];
-				string outFileName = Path.ChangeExtension(fileName, ".ipp");
 
 				FileIO.MakeFolder(Path.GetDirectoryName(fileName));
 

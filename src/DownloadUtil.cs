@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Diagnostics;
-using FenlaVex;
 
 
 namespace FenlaVex
@@ -713,7 +712,7 @@ namespace FenlaVex
                             if (bulkinSize < 0)
                             {
                                 if (DLP_POS_LEN_C + 2 <= recvByteArrayIndex)
-                                    bulkinSize = byteArray[DLP_POS_LEN] + ((int)byteArray[DLP_POS_LEN + 1] << 8);
+                                    bulkinSize = byteArray[DLP_POS_LEN] + (byteArray[DLP_POS_LEN + 1] << 8);
                             }
                             else
                             {
@@ -865,7 +864,7 @@ namespace FenlaVex
                         if (bulkinSize < 0)
                         {
                             if (DLP_POS_LEN_C + 2 <= recvByteArrayIndex)
-                                bulkinSize = byteArray[DLP_POS_LEN] + ((int)byteArray[DLP_POS_LEN + 1] << 8);
+                                bulkinSize = byteArray[DLP_POS_LEN] + (byteArray[DLP_POS_LEN + 1] << 8);
                         }
                         else
                         {
@@ -1148,7 +1147,7 @@ namespace FenlaVex
                                             if (bulkinSize < 0)
                                             {
                                                 if (DLP_POS_LEN_C + 2 <= recvByteArrayIndex)
-                                                    bulkinSize = byteArray[DLP_POS_LEN] + ((int)byteArray[DLP_POS_LEN + 1] << 8);
+                                                    bulkinSize = byteArray[DLP_POS_LEN] + (byteArray[DLP_POS_LEN + 1] << 8);
                                             }
                                             else
                                             {
@@ -1209,7 +1208,7 @@ namespace FenlaVex
                                         {
                                             if (DownloadUtil.isDownloadProtocol(byteArray))
                                             {
-                                                bulkinSize = byteArray[DLP_POS_LEN] + ((int)byteArray[DLP_POS_LEN + 1] << 8);
+                                                bulkinSize = byteArray[DLP_POS_LEN] + (byteArray[DLP_POS_LEN + 1] << 8);
                                                 isFmtd = true;
                                             }
                                             else
@@ -1268,7 +1267,7 @@ namespace FenlaVex
 
                 // Overflow is reported only when the frame otherwise completed; a timeout or error
                 // keeps its own code.
-                if (ret == 0)
+                if (ret == ErrorCode.EC_NONE)
                 {
                     if (overFlg)
                     {
@@ -1297,7 +1296,7 @@ namespace FenlaVex
         /// </summary>
         public static bool isDownloadProtocol(byte[] buff)
         {
-            if ((((buff[DLP_POS_SCODE1 + 0] << 8) | (buff[DLP_POS_SCODE2 + 0] & 0xff)) & 0xffff) == DLP_SCODE)
+            if ((((buff[DLP_POS_SCODE1] << 8) | (buff[DLP_POS_SCODE2] & 0xff)) & 0xffff) == DLP_SCODE)
             {
                 return true;
             }

@@ -5,7 +5,6 @@ using System.Text;
 using System.Net.Sockets;
 using System.IO.Ports;
 using System.Windows.Forms;
-using FenlaVex;
 
 namespace FenlaVex
 {
@@ -191,8 +190,8 @@ namespace FenlaVex
                         sendDate[HOST_COMM_IDX_L_MSGTYPE] = (byte)msgType;
                         CommonUtilBase.ConvIntToStr(ref sendDate, 1, 1, 0);
 
-                        sendDate[2] = (byte)0x30;
-                        sendDate[3] = (byte)0x30;
+                        sendDate[2] = 0x30;
+                        sendDate[3] = 0x30;
 
                         CommonUtilBase.ConvIntToStr(ref sendDate, HOST_COMM_IDX_L_MSGLEN, 4, (uint)msg_len);
                         if (null != sendData)

@@ -1347,7 +1347,8 @@ namespace FenlaVex
         /// <summary>
         /// 作業フォルダのパス
         /// </summary>
-        public string TempPath { get; private set; }  /// <summary>
+        public string TempPath { get; private set; }
+        /// <summary>
         /// ファイルフォルダのパス
         /// </summary>
         public string FontPath
@@ -1846,7 +1847,7 @@ namespace FenlaVex
         {
             get
             {
-                return _UndoRedoCount; ;
+                return _UndoRedoCount;
             }
             set
             {

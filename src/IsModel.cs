@@ -526,16 +526,16 @@ namespace FenlaVex
 
             // Values are cast without range checks. A field outside the known members stays as a
             // plain number, and the name helpers then show "?".
-            m_mcgen = (issw_mcgen)(int)genInfo;
-            m_fwtype = (issw_fwtype)(int)rtInfo;
-            m_board = (ishw_board)(int)bbInfo;
-            m_romsz = (issw_romsz)(int)rom;
-            m_ramsz = (issw_ramsz)(int)ram;
-            m_sramsz = (issw_sramsz)(int)sram;
-            m_lcd = (ishw_lcd)(int)lcdDevice;
-            m_pixfmt = (ishw_pixfmt)(int)pixfmt;
-            m_resol = (ishw_resol)(int)resol;
-            m_tp = (ishw_tp)(int)tpDevice;
+            m_mcgen = (issw_mcgen)genInfo;
+            m_fwtype = (issw_fwtype)rtInfo;
+            m_board = (ishw_board)bbInfo;
+            m_romsz = (issw_romsz)rom;
+            m_ramsz = (issw_ramsz)ram;
+            m_sramsz = (issw_sramsz)sram;
+            m_lcd = (ishw_lcd)lcdDevice;
+            m_pixfmt = (ishw_pixfmt)pixfmt;
+            m_resol = (ishw_resol)resol;
+            m_tp = (ishw_tp)tpDevice;
             m_sionum = (int)sio;
             // Any nonzero flag field counts as present.
             m_lan = lan != 0;
@@ -546,7 +546,7 @@ namespace FenlaVex
             m_usbd = usbd != 0;
             m_usbh = usbh != 0;
             m_sd = sd != 0;
-            m_bl = (ishw_bl)(int)blDevice;
+            m_bl = (ishw_bl)blDevice;
             m_brtbl = (int)btable;
             // The font field is used directly as the count and is not unpacked further.
             m_fontnum = (int)fontInfo;

@@ -60,10 +60,9 @@ namespace FenlaVex
                 using (var fs = new FileStream(_fileName, System.IO.FileMode.Open))
                 {
                     var xe = new XmlSerializer(typeof(iscpi));
-                    var t1 = (iscpi)xe.Deserialize(fs);
                     // Clone round-trips through XmlSerializer, so cpi shares no references with the
                     // deserialised object.
-                    cpi = t1.Clone();
+                    cpi = ((iscpi)xe.Deserialize(fs)).Clone();
                 }
 
                 return true;
@@ -104,7 +103,7 @@ namespace FenlaVex
                 // Match is by exact, case-sensitive file name without path. Every file on disk
                 // must be listed.
                 if (string.IsNullOrEmpty(cpi.data.file.Find(delegate (string x)
-                    { return x.ToString() == dstFile.Name; }
+                    { return x == dstFile.Name; }
                 )))
                 {
                     // 指定ファイルが見つからない

@@ -79,9 +79,8 @@ namespace FenlaVex
                 // be null.
                 strResult = __resMgrRes.GetString(resourceKey, GetCulInfoRes());
             }
-            catch (Exception ex)
+            catch
             {
-                String nop = ex.Message;
                 strResult = "";
             }
 

@@ -45,10 +45,8 @@ namespace FenlaVex
             // and whose DLLs must not be searched.
             string installFolder = System.IO.Directory.GetParent(System.Reflection.Assembly.GetExecutingAssembly().Location).FullName;
 
-            // インストールフォルダ
+            // インストールフォルダ(本体ファイル(アセンブリ)が置いてあるフォルダ)
             AddDllDirectory(installFolder);
-            // 本体ファイル(アセンブリ)が置いてあるフォルダ
-            AddDllDirectory(System.IO.Directory.GetParent(System.Reflection.Assembly.GetExecutingAssembly().Location).FullName);
             // IntPtr.Size gives the process bitness (4 or 8 bytes), which selects the x86 or x64
             // native DLL subfolder.
             if (System.IntPtr.Size == 4)

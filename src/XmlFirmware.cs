@@ -53,8 +53,7 @@ namespace FenlaVex
             using (var fs = new FileStream(_fileName, System.IO.FileMode.Open))
             {
                 var xe = new XmlSerializer(typeof(isfw));
-                var t1 = (isfw)xe.Deserialize(fs);
-                fw = t1.Clone();
+                fw = ((isfw)xe.Deserialize(fs)).Clone();
             }
         }
     }

@@ -20,7 +20,7 @@ namespace FenlaVex
 		/// </summary>
 		public int メモリサイズ { get; private set; } = Marshal.SizeOf(typeof(共有メモリの構造));
 		public string 共有メモリ名 { get; private set; }
-		public bool CanAccess { get { return accessor == null ? false : true; } }
+		public bool CanAccess { get { return accessor != null; } }
 		public Mutex 共有メモリの排他制御用Mutex { get; private set; }
 
 		public bool Open(string p共有メモリ名)

@@ -62,7 +62,7 @@ namespace FenlaVex
         {
             this.EndCode = endCode;
 
-            進捗表示ダイアログ.Invoke((Delegate)new Action(() =>
+            進捗表示ダイアログ.Invoke(new Action(() =>
             {
                 進捗表示ダイアログ.Close();
             }));
@@ -86,7 +86,7 @@ namespace FenlaVex
         {
             // Value is reset before Maximum so a lower maximum never conflicts with the previous
             // value.
-            進捗表示ダイアログ.Invoke((Delegate)new Action(() =>
+            進捗表示ダイアログ.Invoke(new Action(() =>
             {
                 進捗表示ダイアログ.Level1ProgressBar.Value = 0;
                 進捗表示ダイアログ.Level1ProgressBar.Maximum = Level1の全体数;
@@ -102,7 +102,7 @@ namespace FenlaVex
             if (IsCancel)
                 return true;
 
-            進捗表示ダイアログ.Invoke((Delegate)new Action(() =>
+            進捗表示ダイアログ.Invoke(new Action(() =>
             {
                 // Throws if advanced more times than the maximum set in SetLevel1Progress.
                 進捗表示ダイアログ.Level1ProgressBar.Value++;
@@ -114,7 +114,7 @@ namespace FenlaVex
 
         public void SetProgressMesssage(String msg)
         {
-            進捗表示ダイアログ.Invoke((Delegate)new Action(() =>
+            進捗表示ダイアログ.Invoke(new Action(() =>
             {
                 進捗表示ダイアログ.progMsg.Text = msg;
             }));
@@ -122,7 +122,7 @@ namespace FenlaVex
 
         public void ClearProgressMesssage()
         {
-            進捗表示ダイアログ.Invoke((Delegate)new Action(() =>
+            進捗表示ダイアログ.Invoke(new Action(() =>
             {
                 進捗表示ダイアログ.progMsg.Text = "";
             }));

@@ -161,14 +161,11 @@ namespace InfoSOSA_Library
                     string timeString = datetime.ToLongTimeString();
                     string levelString = logLevel.ToString();
                     StackTrace stackTrace = new StackTrace();
-                    string extendString = stackTrace.ToString();
 
                     const int DATE_CAPTION_WIDTH = 8;
                     const int TIME_CAPTION_WIDTH = 9;
                     const int LEVEL_CAPTION_WIDTH = 8;
                     const int FUNCTION_CAPTION_WIDTH = 30;
-
-                    string textWithPad = dateString.PadRight(DATE_CAPTION_WIDTH) + timeString.PadRight(TIME_CAPTION_WIDTH) + levelString.PadRight(LEVEL_CAPTION_WIDTH) + extendString.PadRight(FUNCTION_CAPTION_WIDTH) + text;
 
                     string extend = "";
                     if (1 < stackTrace.FrameCount)
@@ -176,9 +173,9 @@ namespace InfoSOSA_Library
                         extend = stackTrace.GetFrame(1).GetMethod().ToString() + ":";
                     }
 
-                    // Overwrites the first layout. The function column shows only the immediate caller
-                    // (frame 1), not the whole stack trace.
-                    textWithPad = dateString.PadRight(DATE_CAPTION_WIDTH + 3) + timeString.PadRight(TIME_CAPTION_WIDTH + 1) + levelString.PadRight(LEVEL_CAPTION_WIDTH) + extend.PadRight(FUNCTION_CAPTION_WIDTH) + text;
+                    // The function column shows only the immediate caller (frame 1), not the whole
+                    // stack trace.
+                    string textWithPad = dateString.PadRight(DATE_CAPTION_WIDTH + 3) + timeString.PadRight(TIME_CAPTION_WIDTH + 1) + levelString.PadRight(LEVEL_CAPTION_WIDTH) + extend.PadRight(FUNCTION_CAPTION_WIDTH) + text;
                     file.WriteLine(textWithPad);
                 }
             }
