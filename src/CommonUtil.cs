@@ -393,9 +393,9 @@ namespace FenlaVex
 					// has no trailing separator, the stored name starts with one, e.g. "C:\p" +
 					// "C:\p\a\b.txt" gives "\a\b.txt". Decompress relies on this when it joins
 					// names to tmpPath by plain concatenation.
-					string test = tmpList[i].Remove(0, folderPath.Length);
+					string relativeName = tmpList[i].Remove(0, folderPath.Length);
 					//フォルダからの相対パスを保存させる
-					bw.Write(test);       //ファイル名
+					bw.Write(relativeName);       //ファイル名
 					//デコード時にファイルサイズが分かるようヘッダに書き込む
 					bw.Write(inLength);        //原データサイズ
 

@@ -205,21 +205,21 @@ namespace FenlaVex
             /// <summary>
             /// パスより、ファイルオブジェクトかフォルダオブジェクトを判定した上でコピーする。
             /// </summary>
-            public static bool Copy(string srcPath, string disPath)
+            public static bool Copy(string srcPath, string destPath)
             {
-                bool bError;
+                bool bResult;
                 if ((File.GetAttributes(srcPath) & FileAttributes.Directory) == FileAttributes.Directory)
                 {
-                    DeleteDirectory(disPath);
-                    bError = CopyDirectory(srcPath, disPath);
+                    DeleteDirectory(destPath);
+                    bResult = CopyDirectory(srcPath, destPath);
                 }
                 else
                 {
-                    DeleteFile(disPath);
-                    bError = CopyOneFile(srcPath, disPath);
+                    DeleteFile(destPath);
+                    bResult = CopyOneFile(srcPath, destPath);
                 }
 
-                return bError;
+                return bResult;
             }
 
             /// <summary>
@@ -248,16 +248,16 @@ namespace FenlaVex
             /// <summary>
             /// ファイルのコピー。
             /// </summary>
-            /// <param name="sourceDirName">コピー対象のディレクトリ</param>
-            /// <param name="destDirName">コピー先のディレクトリ</param>
-            public static bool CopyOneFile(string sourceDirName, string destDirName)
+            /// <param name="sourceFileName">コピー対象のファイル</param>
+            /// <param name="destFileName">コピー先のファイル</param>
+            public static bool CopyOneFile(string sourceFileName, string destFileName)
             {
                 bool bResult = false;
 
                 try
                 {
 
-                    FileSystem.CopyFile(sourceDirName, destDirName, UIOption.AllDialogs, UICancelOption.DoNothing);
+                    FileSystem.CopyFile(sourceFileName, destFileName, UIOption.AllDialogs, UICancelOption.DoNothing);
 
                     bResult = true;
                 }
@@ -270,16 +270,16 @@ namespace FenlaVex
             /// <summary>
             /// ファイルのコピー 常に処理を継続する
             /// </summary>
-            /// <param name="sourceDirName">コピー対象のディレクトリ</param>
-            /// <param name="destDirName">コピー先のディレクトリ</param>
+            /// <param name="sourceFileName">コピー対象のファイル</param>
+            /// <param name="destFileName">コピー先のファイル</param>
             /// <returns>結果</returns>
-            public static bool SilentCopyFile(string sourceDirName, string destDirName)
+            public static bool SilentCopyFile(string sourceFileName, string destFileName)
             {
                 bool bResult = false;
 
                 try
                 {
-                    FileSystem.CopyFile(sourceDirName, destDirName, true);
+                    FileSystem.CopyFile(sourceFileName, destFileName, true);
                     bResult = true;
                 }
                 catch (Exception ex)

@@ -407,23 +407,23 @@ namespace FenlaVex
             return "${" + referenceName + "}" + winDirMark + relativePath;
         }
 
-        public static void FileCopy(string sourceFile, string distnationFile)
+        public static void FileCopy(string sourceFile, string destinationFile)
         {
-            File.Copy(sourceFile, distnationFile, true);
+            File.Copy(sourceFile, destinationFile, true);
         }
 
-        public static void FileCopyToDir(string sourceFile, string distnationDir)
+        public static void FileCopyToDir(string sourceFile, string destinationDir)
         {
-            CreateDir(distnationDir);
+            CreateDir(destinationDir);
             var fileName = FileNameExt(sourceFile);
-            FileCopy(sourceFile, Combine(distnationDir, fileName));
+            FileCopy(sourceFile, Combine(destinationDir, fileName));
         }
 
-        public static bool DirCopyToDirWithUI(string sourceDir, string distnationDir)
+        public static bool DirCopyToDirWithUI(string sourceDir, string destinationDir)
         {
             try
             {
-                Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(sourceDir, distnationDir, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs, Microsoft.VisualBasic.FileIO.UICancelOption.ThrowException);
+                Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(sourceDir, destinationDir, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs, Microsoft.VisualBasic.FileIO.UICancelOption.ThrowException);
             }
             catch (System.OperationCanceledException)
             {

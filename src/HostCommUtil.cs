@@ -136,7 +136,7 @@ namespace FenlaVex
         public byte[] CreateSendDataHost(int msgType, int seq, string sendData)
         {
 
-            byte[] sendDate = null;
+            byte[] sendBuff = null;
             int msg_len = 0;
 
             if ((null != sendData) && (0 < sendData.Length))
@@ -153,50 +153,50 @@ namespace FenlaVex
 
                         // <STX>1byte <Node>2byte <MessageType>1byte <Sequence>1byte <0>2byte <'0'>1byte <Length>4byte <Message> N byte <CRC>4byte <ETX>1byte
 
-                        sendDate = new byte[HOST_COMM_SHEAD_LEN + msg_len + HOST_COMM_SFOOT_LEN];
-                        sendDate[HOST_COMM_IDX_S_STX] = STX;
+                        sendBuff = new byte[HOST_COMM_SHEAD_LEN + msg_len + HOST_COMM_SFOOT_LEN];
+                        sendBuff[HOST_COMM_IDX_S_STX] = STX;
 
                         // Node = 0 with 2byte
-                        CommonUtilBase.ConvIntToStr(ref sendDate, 1, 2, 0);
+                        CommonUtilBase.ConvIntToStr(ref sendBuff, 1, 2, 0);
 
                         // MessageType with 1byte
-                        sendDate[3] = (byte)msgType;
+                        sendBuff[3] = (byte)msgType;
 
                         // シーケンスNo
-                        CommonUtilBase.ConvIntToStr(ref sendDate, 4, 1, (uint)seq);
+                        CommonUtilBase.ConvIntToStr(ref sendBuff, 4, 1, (uint)seq);
 
                         // 00
-                        CommonUtilBase.ConvIntToStr(ref sendDate, 5, 2, 0);
+                        CommonUtilBase.ConvIntToStr(ref sendBuff, 5, 2, 0);
 
                         // 固定値 '0'
-                        sendDate[7] = 0x30;
+                        sendBuff[7] = 0x30;
 
                         // データ長
-                        CommonUtilBase.ConvIntToStr(ref sendDate, 8, 4, (uint)msg_len);
+                        CommonUtilBase.ConvIntToStr(ref sendBuff, 8, 4, (uint)msg_len);
                         if (null != sendData)
                         {
-                            sendDate[CommonUtilBase.CopyStrToBuff(ref sendDate, HOST_COMM_IDX_S_MSG, sendData)] = 0x0d;
+                            sendBuff[CommonUtilBase.CopyStrToBuff(ref sendBuff, HOST_COMM_IDX_S_MSG, sendData)] = 0x0d;
                         }
 
-                        CommonUtilBase.ConvIntToStr(ref sendDate, HOST_COMM_IDX_S_MSG + msg_len, 4, CommonUtilBase.CalcChecksum(sendDate, 1, HOST_COMM_IDX_S_MSG + msg_len - 1));
+                        CommonUtilBase.ConvIntToStr(ref sendBuff, HOST_COMM_IDX_S_MSG + msg_len, 4, CommonUtilBase.CalcChecksum(sendBuff, 1, HOST_COMM_IDX_S_MSG + msg_len - 1));
 
-                        sendDate[HOST_COMM_IDX_S_MSG + msg_len + 4] = ETX;
+                        sendBuff[HOST_COMM_IDX_S_MSG + msg_len + 4] = ETX;
 
                         break;
                     case CommUtil.PortType.PT_LAN:
 
                         // <MessageType>1byte <0>0x30) <0>0x30 <Sequence(d)>1byte <Length(4byte)>4byte <Message> N byte
-                        sendDate = new byte[HOST_COMM_LHEAD_LEN + msg_len];
-                        sendDate[HOST_COMM_IDX_L_MSGTYPE] = (byte)msgType;
-                        CommonUtilBase.ConvIntToStr(ref sendDate, 1, 1, 0);
+                        sendBuff = new byte[HOST_COMM_LHEAD_LEN + msg_len];
+                        sendBuff[HOST_COMM_IDX_L_MSGTYPE] = (byte)msgType;
+                        CommonUtilBase.ConvIntToStr(ref sendBuff, 1, 1, 0);
 
-                        sendDate[2] = 0x30;
-                        sendDate[3] = 0x30;
+                        sendBuff[2] = 0x30;
+                        sendBuff[3] = 0x30;
 
-                        CommonUtilBase.ConvIntToStr(ref sendDate, HOST_COMM_IDX_L_MSGLEN, 4, (uint)msg_len);
+                        CommonUtilBase.ConvIntToStr(ref sendBuff, HOST_COMM_IDX_L_MSGLEN, 4, (uint)msg_len);
                         if (null != sendData)
                         {
-                            sendDate[CommonUtilBase.CopyStrToBuff(ref sendDate, HOST_COMM_IDX_L_MSG, sendData)] = 0x0d;
+                            sendBuff[CommonUtilBase.CopyStrToBuff(ref sendBuff, HOST_COMM_IDX_L_MSG, sendData)] = 0x0d;
                         }
 
                         break;
@@ -205,7 +205,7 @@ namespace FenlaVex
                         break;
                 }
             }
-            return sendDate;
+            return sendBuff;
         }
 
         /// <summary>
@@ -458,17 +458,17 @@ namespace FenlaVex
         {
 
             byte msgType = 0;
-            UInt32 seqTmg = 0;
+            UInt32 recvSeq = 0;
 
             switch (portParam.portType)
             {
                 case CommUtil.PortType.PT_SERIAL:
                     msgType = data[HOST_COMM_IDX_S_MSGTYPE];
-                    seqTmg = CommonUtilBase.ConvStrToInt(data, HOST_COMM_IDX_S_SEQ, 1);
+                    recvSeq = CommonUtilBase.ConvStrToInt(data, HOST_COMM_IDX_S_SEQ, 1);
                     break;
                 case CommUtil.PortType.PT_LAN:
                     msgType = data[HOST_COMM_IDX_L_MSGTYPE];
-                    seqTmg = CommonUtilBase.ConvStrToInt(data, HOST_COMM_IDX_L_SEQ, 1);
+                    recvSeq = CommonUtilBase.ConvStrToInt(data, HOST_COMM_IDX_L_SEQ, 1);
                     break;
                 default:
                     break;
@@ -476,11 +476,11 @@ namespace FenlaVex
 
             // ACKタイムアウト後にケーブル抜けやHostソフトの停止状態から復帰された時に、次受信のシーケンスNoを送信前に更新しているので
             // シーケンスNo管理が出来ておらず、次リトライの受信応答時にタイムアウトが発生しているため、該当対応を追加
-            if ((seqTmg != 0x00) && (seq != 0x00) )
+            if ((recvSeq != 0x00) && (seq != 0x00) )
             {
-                if ( (seq == 255) || (seq != seqTmg) )
+                if ( (seq == 255) || (seq != recvSeq) )
                 {
-                    seq = (int)seqTmg;
+                    seq = (int)recvSeq;
                 }
             }
             return msgType;

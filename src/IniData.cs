@@ -584,13 +584,13 @@ namespace FenlaVex
         /// </summary>
         private bool _isHiOptionVisible;
         /// <summary>
-        /// アプリケーションのカルチャーを示すフラグ
+        /// アプリケーションの表示言語(カルチャー)
         /// </summary>
-        CultureInfo __langInitFlag = new CultureInfo("ja-JP");
+        CultureInfo _displayLanguage = new CultureInfo("ja-JP");
         /// <summary>
         /// 最後に開いていたプロジェクトのパス
         /// </summary>
-        private string __currProjPath = "";
+        private string _currentProjectPath = "";
         #endregion
 
         #region  WinAPI
@@ -727,8 +727,8 @@ namespace FenlaVex
             setIniString(INI_KEY_DFT_IMG_FONT, _defaultImageFont.ToString());
             // CultureInfo.ToString yields the culture name, for example "ja-JP", which is the same
             // form LoadIni parses back with new CultureInfo.
-            setIniString(INI_KEY_DFT_LANG, __langInitFlag.ToString());
-            setIniString(INI_KEY_RESTARTED_PROJ, __currProjPath);
+            setIniString(INI_KEY_DFT_LANG, _displayLanguage.ToString());
+            setIniString(INI_KEY_RESTARTED_PROJ, _currentProjectPath);
             setIniString(IniData.INI_KEY_HI_OPTION_VISIBLE, _isHiOptionVisible.ToString());
             
             setIniString(IniData.INI_MAX_BUILDER_COUNT, _MaxBuilderCount.ToString());
@@ -963,11 +963,11 @@ namespace FenlaVex
             // back to the culture chosen above.
             try
             {
-                __langInitFlag = new CultureInfo(sb.ToString());
+                _displayLanguage = new CultureInfo(sb.ToString());
             }
             catch
             {
-                __langInitFlag = new CultureInfo(culture);
+                _displayLanguage = new CultureInfo(culture);
             }
             
             getIniString(INI_KEY_HI_OPTION_VISIBLE, "false", sb);
@@ -1892,11 +1892,11 @@ namespace FenlaVex
         {
             get
             {
-                return __langInitFlag;
+                return _displayLanguage;
             }
             set
             {
-                __langInitFlag = value;
+                _displayLanguage = value;
             }
         }
 
@@ -1907,11 +1907,11 @@ namespace FenlaVex
         {
             get
             {
-                return __currProjPath;
+                return _currentProjectPath;
             }
             set
             {
-                __currProjPath = value;
+                _currentProjectPath = value;
             }
         }
 

@@ -40,16 +40,16 @@ namespace FenlaVex
             // take effect.
             if (__culInfoRes == null)
             {
-                StringBuilder timersPath = new StringBuilder(1024);
+                StringBuilder cultureName = new StringBuilder(1024);
 
                 String inipathString = IniData.GetInfoSOSA_Ini_FilePath();
                 // Without the key or the file the lpDefault is used, so the culture falls back to
                 // ja-JP. Values over 1023 characters are cut short.
-                GetPrivateProfileString("InfoSOSA", "DefaultLanguage", "ja-JP", timersPath, (uint)timersPath.Capacity, inipathString);
+                GetPrivateProfileString("InfoSOSA", "DefaultLanguage", "ja-JP", cultureName, (uint)cultureName.Capacity, inipathString);
 
                 // An unknown culture name throws here; the callers below catch it and return an
                 // empty string.
-                __culInfoRes = new CultureInfo(timersPath.ToString());
+                __culInfoRes = new CultureInfo(cultureName.ToString());
             }
 
             return __culInfoRes;

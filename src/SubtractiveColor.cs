@@ -6,7 +6,7 @@ namespace FenlaVex
 {
 	public static class SubtractiveColor
 	{
-		private const int substractiveExecuteMin = 12;
+		private const int subtractiveExecuteMin = 12;
 
 		/// <summary>
 		/// 減色処理
@@ -24,7 +24,7 @@ namespace FenlaVex
 				{
 					Subtractive(source, (int)SubtractiveMethod.RandomDithering1, colorBit);
 				}
-				else if (colorBit <= substractiveExecuteMin)
+				else if (colorBit <= subtractiveExecuteMin)
 				{
 					Subtractive(source, (int)SubtractiveMethod.RandomDithering1, colorBit);
 				}

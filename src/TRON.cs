@@ -31,8 +31,8 @@ namespace FenlaVex
         [Conditional("起動シーケンス調査")]
         [Conditional("Debugger有効")]
         public static void Memo(string msg, object className,
-            [CallerMemberName] string menberName = "",
-            [CallerFilePath] string sorucePath = "",
+            [CallerMemberName] string memberName = "",
+            [CallerFilePath] string sourcePath = "",
             [CallerLineNumber] int lineNumber = 0)
         {
             No++;
@@ -42,14 +42,14 @@ namespace FenlaVex
             {
                 className = className.GetType().FullName;
             }
-            if (menberName == ".ctor")
+            if (memberName == ".ctor")
             {
-                menberName = "コンストラクタ";
+                memberName = "コンストラクタ";
             }
-            string fn = className + "." + menberName;
+            string fn = className + "." + memberName;
 
             var n = CalledLevel;
-            Trace.WriteLine(string.Format("{0}:{1}, {2}, {3}, \"{4}\", {5}({6})", Platform.CurrentProcessId, No, Indent(n), fn, msg, TrimSourcesDir(sorucePath), lineNumber));
+            Trace.WriteLine(string.Format("{0}:{1}, {2}, {3}, \"{4}\", {5}({6})", Platform.CurrentProcessId, No, Indent(n), fn, msg, TrimSourcesDir(sourcePath), lineNumber));
         }
 
         private static int CalledLevel

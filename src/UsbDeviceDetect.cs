@@ -140,8 +140,8 @@ namespace FenlaVex
                             usbInfo.InstanceIDSerial = deviceId.ToUpper();
                             usbInfo.InstanceIDStorage = storageDeviceID.ToUpper();
 
-                            bool mscIntarfaceOnlyFlag = false;
-                            var driveLetterName = MassStorage.GetDriveByUsbID(storageDeviceID, ref mscIntarfaceOnlyFlag);
+                            bool mscInterfaceOnlyFlag = false;
+                            var driveLetterName = MassStorage.GetDriveByUsbID(storageDeviceID, ref mscInterfaceOnlyFlag);
                             usbInfo.DriveLetter = driveLetterName;
                             // Refresh the bus tree so that the location lookup below sees the
                             // devices present now.
@@ -194,8 +194,8 @@ namespace FenlaVex
                             usbInfo.InstanceIDSerial = deviceId.ToUpper();
                             usbInfo.InstanceIDStorage = storageDeviceID.ToUpper();
 
-                            bool mscIntarfaceOnlyFlag = false;
-                            var driveLetterName = MassStorage.GetDriveByUsbID(storageDeviceID, ref mscIntarfaceOnlyFlag);
+                            bool mscInterfaceOnlyFlag = false;
+                            var driveLetterName = MassStorage.GetDriveByUsbID(storageDeviceID, ref mscInterfaceOnlyFlag);
                             usbInfo.DriveLetter = driveLetterName;
                             m_usbBus.Refresh();
                             if (0 < driveLetterName.Length)
@@ -244,7 +244,7 @@ namespace FenlaVex
         /// </summary>
         public static string GetUsbLocationID(string usbPnpDevID)
         {
-            string usbLocaction = string.Empty;
+            string usbLocation = string.Empty;
             Device device = null;
             foreach (var controller in m_usbBus.Controller)
             {
@@ -255,7 +255,7 @@ namespace FenlaVex
                 }
             }
 
-            return usbLocaction;
+            return usbLocation;
         }
 
         private static Device GetController(UsbController controller, string instanceID)

@@ -138,11 +138,11 @@ namespace FenlaVex
         /// <summary>
         /// The wait message replaces the designer text; the second bar starts hidden.
         /// </summary>
-        public 進捗表示From(string wattingMessage)
+        public 進捗表示From(string waitingMessage)
         {
             InitializeComponent();
             Level2ProgressBar.Visible = false;
-            label1.Text = wattingMessage;
+            label1.Text = waitingMessage;
             CancelBtn.Text = MessageNamed.CAPTION_CANCEL;
             CancelBtn.Click += (sender, e) =>
             {

@@ -14,11 +14,11 @@ namespace FenlaVex
 
         private 進捗表示From 進捗表示ダイアログ;
 
-        public int Run(string wattingMessage, Action<進捗表示付きWorkerThread> entry)
+        public int Run(string waitingMessage, Action<進捗表示付きWorkerThread> entry)
         {
             // A new dialog per call; one instance must not run two Run calls at once, since they
             // would share this field.
-            進捗表示ダイアログ = new 進捗表示From(wattingMessage);
+            進捗表示ダイアログ = new 進捗表示From(waitingMessage);
             Exception workError = null;
 
             // Work starts from Load so the window handle exists before the worker can call Invoke

@@ -56,12 +56,12 @@ namespace InfoSOSA_Library
             this._fileName = Path.Combine(this._savePath, DEFAULT_FILE_NAME);
         }
 
-        public void SetLogger(int logLevelAvailable, string fileName, long fileSizeMax, long backUpFileCout)
+        public void SetLogger(int logLevelAvailable, string fileName, long fileSizeMax, long backUpFileCount)
         {
             _logLevelAvailable = logLevelAvailable;
             _fileSizeMax = fileSizeMax;
             _fileName = Path.Combine(_savePath, fileName);
-            _backUpFileCount = backUpFileCout;
+            _backUpFileCount = backUpFileCount;
         }
 
         public void LogWriteException(Exception ex)
@@ -86,7 +86,7 @@ namespace InfoSOSA_Library
                     return;
                 }
 
-                bool fileSizeOver = false;      // ファイルサイズオーバーフラグ
+                bool appendToExistingFile = false;      // 既存ファイルへの追記フラグ
                 DateTime datetime = DateTime.Now;
 
                 // ファイルサイズチェック
@@ -132,7 +132,7 @@ namespace InfoSOSA_Library
                     {
                         // A file that exists and is under the cap gets no banner. The banner is
                         // written only to a fresh file, or after a rotation or deletion.
-                        fileSizeOver = true;      // ファイルサイズオーバーフラグ
+                        appendToExistingFile = true;      // 既存ファイルへの追記フラグ
                     }
                 }
 
@@ -140,7 +140,7 @@ namespace InfoSOSA_Library
                 using (StreamWriter file = new System.IO.StreamWriter(this._fileName, true))   // append mode
                 {
                     // 凡例出力
-                    if(!fileSizeOver)
+                    if(!appendToExistingFile)
                     {
                         file.WriteLine("**********************************************************");
                         file.WriteLine("*****                                                *****");
@@ -199,9 +199,9 @@ namespace InfoSOSA_Library
             _static_logger.LogWrite(logLevel, text);
         }
 
-        public static void SetLogOut(int logLevelAvailable, string fileName, long fileSizeMax, long backUpFileCout)
+        public static void SetLogOut(int logLevelAvailable, string fileName, long fileSizeMax, long backUpFileCount)
         {
-            _static_logger.SetLogger(logLevelAvailable, fileName, fileSizeMax, backUpFileCout);
+            _static_logger.SetLogger(logLevelAvailable, fileName, fileSizeMax, backUpFileCount);
         }
     }
 }
