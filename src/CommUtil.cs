@@ -158,18 +158,18 @@ namespace FenlaVex
                         }
                         catch (SocketException ex)
                         {
-                            // 10035 is WSAEWOULDBLOCK, the normal reply to a non-blocking connect
-                            // still in progress; any other error is rethrown.
-                            if (ex.ErrorCode != 10035)  //WOULDBLOCK
+                            // WouldBlock is the normal reply to a non-blocking connect still in
+                            // progress; any other error is rethrown.
+                            if (ex.ErrorCode != (int)SocketError.WouldBlock)
                             {
                                 throw;
                             }
 
                             // The socket turns writable once the connect completes; if it does not
-                            // within the timeout, 10060 (WSAETIMEDOUT) is raised and caught below.
+                            // within the timeout, TimedOut is raised and caught below.
                             if (!dlSock.Poll(portParam.lanParam.ConnectTimeout, SelectMode.SelectWrite))
                             {
-                                throw new SocketException(10060);   //TIMEOUT
+                                throw new SocketException((int)SocketError.TimedOut);
                             }
                             // Where a failed connect also makes the socket writable (Mono), the
                             // socket's own error tells the failure apart.
@@ -369,7 +369,7 @@ namespace FenlaVex
                     }
                     else
                     {
-                        throw new SocketException(10060);                    //10060:WSAETIMEDOUT(connection time out)
+                        throw new SocketException((int)SocketError.TimedOut);
                     }
                     break;
             }

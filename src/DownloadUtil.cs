@@ -225,16 +225,16 @@ namespace FenlaVex
                             }
                             catch (SocketException e)
                             {
-                                // 10035 (WSAEWOULDBLOCK) is the normal result of a non-blocking
-                                // connect still in progress; any other code is a real failure.
-                                if (e.ErrorCode != 10035)
+                                // WouldBlock is the normal result of a non-blocking connect still
+                                // in progress; any other code is a real failure.
+                                if (e.ErrorCode != (int)SocketError.WouldBlock)
                                 {
                                     throw;
                                 }
 
                                 if (DownloadUtil.dlSock.Poll(portParam.lanParam.ConnectTimeout, SelectMode.SelectWrite) == false)
                                 {
-                                    throw new SocketException(10060);
+                                    throw new SocketException((int)SocketError.TimedOut);
                                 }
                                 // Where a failed connect also makes the socket writable (Mono),
                                 // the socket's own error tells the failure apart.
@@ -505,9 +505,9 @@ namespace FenlaVex
                                 }
                                 else
                                 {
-                                    // 10060 is the Winsock code for a connection timeout. It is
-                                    // stored in socketErrorCode by the catch below.
-                                    throw new System.Net.Sockets.SocketException(10060);
+                                    // The connection timeout is stored in socketErrorCode by the
+                                    // catch below.
+                                    throw new System.Net.Sockets.SocketException((int)SocketError.TimedOut);
                                 }
                             }
                             break;
@@ -719,7 +719,7 @@ namespace FenlaVex
                                 // The count is compared against all bytes including the start
                                 // code: 6 header bytes, the body and a 4-byte CRC. A body length
                                 // of 8 completes at 18 bytes.
-                                if (DLP_POS_LEN_C + 2 + bulkinSize + 4 <= recvByte)
+                                if (DLP_POS_LEN_C + 2 + bulkinSize + DLP_LEN_CRC <= recvByte)
                                 {
                                     flg = true;
                                     ret = ErrorCode.EC_NONE;
@@ -868,7 +868,7 @@ namespace FenlaVex
                         }
                         else
                         {
-                            if (DLP_POS_LEN_C + 2 + bulkinSize + 4 <= recvTotal)
+                            if (DLP_POS_LEN_C + 2 + bulkinSize + DLP_LEN_CRC <= recvTotal)
                             {
                                 flg = true;
                                 ret = ErrorCode.EC_NONE;
@@ -923,7 +923,7 @@ namespace FenlaVex
                 // over bytes 0..19 and read from offset 20.
                 int all_len = len + DLP_LEN_HEAD_SIZE;
 
-                uint crc = (uint)DownloadUtil.GetIntFromBuff(readData, all_len, 4);
+                uint crc = (uint)DownloadUtil.GetIntFromBuff(readData, all_len, DLP_LEN_CRC);
                 // The copy reads all_len bytes from readData, so a buffer shorter than the
                 // declared length throws and the catch returns PTYPE_f.
                 byte[] crc_data = new byte[all_len];
@@ -1003,9 +1003,9 @@ namespace FenlaVex
                     status = DownloadUtil.PTYPE_f;
                 }
 
-                // 18 is MESSAGE_NCK (0x12). It overrides every earlier result, so a negative reply
-                // reports PTYPE_n even when its CRC or length is bad.
-                if (18 == readData[DLP_POS_MSG])
+                // A negative reply overrides every earlier result, so it reports PTYPE_n even when
+                // its CRC or length is bad.
+                if (MESSAGE_NCK == readData[DLP_POS_MSG])
                 {
                     status = DownloadUtil.PTYPE_n;
                 }
@@ -1154,7 +1154,7 @@ namespace FenlaVex
                                                 // The frame is complete after 2 start-code bytes, 4
                                                 // length bytes, the body and a 4-byte CRC; for a
                                                 // length of 14 that is 24 bytes.
-                                                if (DLP_POS_LEN_C + 2 + bulkinSize + 4 <= recvByteArrayIndex)
+                                                if (DLP_POS_LEN_C + 2 + bulkinSize + DLP_LEN_CRC <= recvByteArrayIndex)
                                                 {
                                                     ret = ErrorCode.EC_NONE;
                                                     break;

@@ -160,10 +160,10 @@ namespace FenlaVex
                         CommonUtilBase.ConvIntToStr(ref sendBuff, 1, 2, 0);
 
                         // MessageType with 1byte
-                        sendBuff[3] = (byte)msgType;
+                        sendBuff[HOST_COMM_IDX_S_MSGTYPE] = (byte)msgType;
 
                         // シーケンスNo
-                        CommonUtilBase.ConvIntToStr(ref sendBuff, 4, 1, (uint)seq);
+                        CommonUtilBase.ConvIntToStr(ref sendBuff, HOST_COMM_IDX_S_SEQ, 1, (uint)seq);
 
                         // 00
                         CommonUtilBase.ConvIntToStr(ref sendBuff, 5, 2, 0);
@@ -172,7 +172,7 @@ namespace FenlaVex
                         sendBuff[7] = 0x30;
 
                         // データ長
-                        CommonUtilBase.ConvIntToStr(ref sendBuff, 8, 4, (uint)msg_len);
+                        CommonUtilBase.ConvIntToStr(ref sendBuff, HOST_COMM_IDX_S_MSGLEN, 4, (uint)msg_len);
                         if (null != sendData)
                         {
                             sendBuff[CommonUtilBase.CopyStrToBuff(ref sendBuff, HOST_COMM_IDX_S_MSG, sendData)] = 0x0d;
@@ -292,14 +292,14 @@ namespace FenlaVex
                                         }
                                         if (binLength < 0)
                                         {
-                                            if (6 <= recvLen)
+                                            if (DLP_LEN_HEAD_SIZE <= recvLen)
                                             {
-                                                binLength = byteArray[2] + (byteArray[3] << 8);
+                                                binLength = byteArray[DLP_IDX_MSGLEN1] + (byteArray[DLP_IDX_MSGLEN2] << 8);
                                                 continue;
                                             }
                                             continue;
                                         }
-                                        else if (6 + binLength + 4 <= recvLen)
+                                        else if (DLP_LEN_HEAD_SIZE + binLength + DLP_LEN_CRC <= recvLen)
                                         {
                                             rStatus = CommUtil.ErrorCode.EC_NONE;
                                             break;
@@ -350,7 +350,7 @@ namespace FenlaVex
                                 {
                                     if (isDownloadProtocol(byteArray) == true)
                                     {
-                                        binLength = byteArray[2] + (byteArray[3] << 8);
+                                        binLength = byteArray[DLP_IDX_MSGLEN1] + (byteArray[DLP_IDX_MSGLEN2] << 8);
                                         dlpKeepFlag = true;
                                     }
                                     else
@@ -360,7 +360,7 @@ namespace FenlaVex
                                 }
                                 if( dlpKeepFlag == true )
                                 {
-                                    diff = 6 + binLength + 4 - recvLen;
+                                    diff = DLP_LEN_HEAD_SIZE + binLength + DLP_LEN_CRC - recvLen;
                                 }
                                 else
                                 {
@@ -476,9 +476,9 @@ namespace FenlaVex
 
             // ACKタイムアウト後にケーブル抜けやHostソフトの停止状態から復帰された時に、次受信のシーケンスNoを送信前に更新しているので
             // シーケンスNo管理が出来ておらず、次リトライの受信応答時にタイムアウトが発生しているため、該当対応を追加
-            if ((recvSeq != 0x00) && (seq != 0x00) )
+            if ((recvSeq != HOST_COMM_SEQ_NONE) && (seq != HOST_COMM_SEQ_NONE) )
             {
-                if ( (seq == 255) || (seq != recvSeq) )
+                if ( (seq == HOST_COMM_SEQ_INIT) || (seq != recvSeq) )
                 {
                     seq = (int)recvSeq;
                 }

@@ -852,10 +852,10 @@ namespace FenlaVex
             getIniString(INI_KEY_APPLICATION_POS_Y, "0", sb);
             _applicationPosY = CommonUtil.ConvertStringToInt(sb.ToString(), 0);
 
-            getIniString(INI_KEY_APPLICATION_WIDTH, "640", sb);
+            getIniString(INI_KEY_APPLICATION_WIDTH, APPLICATION_WIDTH.ToString(), sb);
             _applicationWidth = CommonUtil.ConvertStringToInt(sb.ToString(), APPLICATION_WIDTH);
 
-            getIniString(INI_KEY_APPLICATION_HEIGHT, "480", sb);
+            getIniString(INI_KEY_APPLICATION_HEIGHT, APPLICATION_HEIGHT.ToString(), sb);
             _applicationHeight = CommonUtil.ConvertStringToInt(sb.ToString(), APPLICATION_HEIGHT);
 
             getIniString(INI_KEY_APPLICATION_MAXIMUM, "False", sb);
