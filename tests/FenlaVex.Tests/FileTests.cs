@@ -8,7 +8,7 @@ using Xunit;
 
 namespace FenlaVex.Tests
 {
-    // J10: ファイル暗号化
+    // ファイル暗号化
     public class EncryptionTests
     {
         private readonly string dir = Temp.NewFolder();
@@ -50,7 +50,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J11: プロジェクトアーカイブ
+    // プロジェクトアーカイブ
     public class ProjectArchiveTests
     {
         private readonly string dir = Temp.NewFolder();
@@ -127,7 +127,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J12: データ圧縮(FontCreateコーデック)
+    // データ圧縮(FontCreateコーデック)
     public class CodecTests
     {
         [Fact]
@@ -154,7 +154,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J13: ファイルとパス
+    // ファイルとパス
     public class FilesAndPathsTests
     {
         private readonly string dir = Temp.NewFolder();

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace FenlaVex.Tests
 {
-    // J14: 値とコントロールの補助
+    // 値とコントロールの補助
     public class CommonUtilTests
     {
         [Fact]
@@ -106,7 +106,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J15: パネルとタブページ
+    // パネルとタブページ
     public class PanelAndTabPageTests
     {
         [Fact]
@@ -165,7 +165,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J16: 進捗表示付きワーカースレッド
+    // 進捗表示付きワーカースレッド
     public class ProgressWorkerTests
     {
         [Fact]
@@ -206,7 +206,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J17: 減色
+    // 減色
     public class SubtractiveColorTests
     {
         private static Bitmap Gradient()
@@ -266,7 +266,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J23: クリップボード監視
+    // クリップボード監視
     public class ClipboardWatcherTests
     {
         private class Watcher : ClipboardWatcher

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace FenlaVex.Tests
 {
-    // J18: タブ区切りセル
+    // タブ区切りセル
     public class TabCellTests
     {
         [Fact]
@@ -34,7 +34,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J19: リフレクション
+    // リフレクション
     public class TypeExTests
     {
         public static string Name = "screen";
@@ -53,7 +53,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J20: 共有メモリ
+    // 共有メモリ
     public class SharedMemoryTests
     {
         [StructLayout(LayoutKind.Sequential)]
@@ -88,7 +88,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J21: 排他ロック
+    // 排他ロック
     public class SafetyLockerTests
     {
         private class Guarded : ISafetyObject
@@ -120,7 +120,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J24: 起動シーケンス調査
+    // 起動シーケンス調査
     public class TronTests
     {
         [Fact]

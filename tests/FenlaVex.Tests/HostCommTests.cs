@@ -40,7 +40,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J1: ホスト通信
+    // ホスト通信
     public class HostCommTests : IClassFixture<DeviceFixture>
     {
         private readonly DeviceFixture device;
@@ -143,7 +143,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J2: ダウンロードプロトコル
+    // ダウンロードプロトコル
     public class DownloadTests : IClassFixture<DeviceFixture>
     {
         private readonly DownloadUtil.PortParam port;
@@ -258,7 +258,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J3: フレーム演算
+    // フレーム演算
     public class FrameArithmeticTests
     {
         private static readonly byte[] Check = Encoding.ASCII.GetBytes("123456789");

@@ -5,7 +5,7 @@ using M = FenlaVex.IsModelBase;
 
 namespace FenlaVex.Tests
 {
-    // J8: マシンコード
+    // マシンコード
     public class MachineCodeTests
     {
         [Fact]
@@ -75,7 +75,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J9: ファーム一覧とコンパイル済みプロジェクト情報
+    // ファーム一覧とコンパイル済みプロジェクト情報
     public class FirmwareAndCompiledInfoTests
     {
         private readonly string dir = Temp.NewFolder();

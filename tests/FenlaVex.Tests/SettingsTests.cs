@@ -9,7 +9,7 @@ using Xunit;
 
 namespace FenlaVex.Tests
 {
-    // J4: 設定ファイル
+    // 設定ファイル
     public class IniDataTests
     {
         [Fact]
@@ -71,7 +71,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J5: プラットフォーム起動
+    // プラットフォーム起動
     public class PlatformTests
     {
         [Fact]
@@ -148,7 +148,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J6: 言語テキスト
+    // 言語テキスト
     public class LanguageTests
     {
         [Fact]
@@ -186,7 +186,7 @@ namespace FenlaVex.Tests
         }
     }
 
-    // J7: ログ
+    // ログ
     public class LoggerTests
     {
         private static string Read(string name)
