@@ -40,7 +40,7 @@ namespace FenlaVex
                 // The running CRC shifts right by eight bits and is XORed with the table entry
                 // chosen by its low byte XOR the data byte. With an initial value of 0 and one
                 // data byte of 1, the index is 1 and the result is 49345.
-                usCRC = (ushort)(Convert.ToUInt16((usCRC & 0xFF00)/0x100) ^ usCRC16Table[lIndex]);
+                usCRC = (ushort)((usCRC >> 8) ^ usCRC16Table[lIndex]);
             }
             // An lLength of 0 or less returns the initial value unchanged; lLength past the array
             // end throws IndexOutOfRangeException.

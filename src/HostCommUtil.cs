@@ -494,7 +494,7 @@ namespace FenlaVex
             {
                 for (int i = 0; i < len; i++)
                 {
-                    value += System.Convert.ToInt32(buff[off + i]) << (i * 8);
+                    value += buff[off + i] << (i * 8);
                 }
             }
             return value;
